@@ -1,0 +1,1103 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class Agency : GUIObject
+{
+    public string name;
+    public Agency.Type type;
+    public GPSCoordinates gpsCenter = new GPSCoordinates(0.0, 0.0);
+    public GPSCoordinates gpsMin = new GPSCoordinates(0.0, 0.0);
+    public GPSCoordinates gpsMax = new GPSCoordinates(0.0, 0.0);
+    public int version = 100;
+    [NonSerialized]
+    private Region m_Region;
+    public string shortTitle;
+    public string agencyTag;
+    public string twitterUsername;
+    public string website;
+    public string phone;
+    public bool isEnabled = true;
+    public bool hasBuses = true;
+    [NonSerialized]
+    public bool isFavorite;
+    [NonSerialized]
+    public bool isDefault;
+    public bool isSelected;
+    [NonSerialized]
+    public bool isActive;
+    [NonSerialized]
+    public bool isSelectedMode;
+    [NonSerialized]
+    public Vector2 ucsCenter;
+    [NonSerialized]
+    public Vector2 ucsMin;
+    [NonSerialized]
+    public Vector2 ucsMax;
+    [NonSerialized]
+    public Vector2 ucsOffset;
+    [NonSerialized]
+    public Bounds ucsBounds;
+    [NonSerialized]
+    public Route[] routes = new Route[0];
+    [NonSerialized]
+    public Stop[] stops = new Stop[0];
+    [NonSerialized]
+    public bool allRoutesClosed;
+    [NonSerialized]
+    public bool downloading;
+    [NonSerialized]
+    public float loadingProgress;
+    [NonSerialized]
+    public GameObject agencyGameObject;
+    [NonSerialized]
+    public bool isSetup;
+    private bool retryGetBuses = true;
+    [NonSerialized]
+    public System.Collections.Generic.List<Bus> buses = new System.Collections.Generic.List<Bus>();
+    [NonSerialized]
+    public Alert[] alerts = new Alert[0];
+    [NonSerialized]
+    public Tweet[] tweets = new Tweet[0];
+    [NonSerialized]
+    public GUIObject nextBusContainer = new GUIObject();
+    [NonSerialized]
+    public GUIObject checkinContainer = new GUIObject();
+    [NonSerialized]
+    public GUIObject tweetContainer = new GUIObject();
+    [NonSerialized]
+    public System.Collections.Generic.List<Bus> activeBuses = new System.Collections.Generic.List<Bus>();
+    [NonSerialized]
+    public System.Collections.Generic.List<Stop> activeStops = new System.Collections.Generic.List<Stop>();
+    [NonSerialized]
+    public System.Collections.Generic.List<Service> activeServices = new System.Collections.Generic.List<Service>();
+    [NonSerialized]
+    public System.Collections.Generic.List<Route> activeRoutes = new System.Collections.Generic.List<Route>();
+    [NonSerialized]
+    public System.Collections.Generic.List<Route> selectedRoutes = new System.Collections.Generic.List<Route>();
+    [NonSerialized]
+    public System.Collections.Generic.List<Service> selectedServices = new System.Collections.Generic.List<Service>();
+    private System.Collections.Generic.Dictionary<string, Bus> busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
+    private System.Collections.Generic.Dictionary<string, Stop> stopDictionary = new System.Collections.Generic.Dictionary<string, Stop>();
+    private System.Collections.Generic.Dictionary<string, Route> routeDictionary = new System.Collections.Generic.Dictionary<string, Route>();
+
+    public static event Agency.selectionHandler onNewSelection;
+
+    public static event Agency.activeHandler onNewActive;
+
+    public static event Agency.busHandler onNewBuses;
+
+    public string Name
+    {
+        get
+        {
+            return string.IsNullOrEmpty(this.shortTitle) || (int)this.name.Length < 30 ? this.name : this.shortTitle;
+        }
+    }
+
+    public Region region
+    {
+        get
+        {
+            return this.m_Region;
+        }
+        set
+        {
+            this.m_Region = value;
+        }
+    }
+
+    public void LoadPrefs()
+    {
+        if (GameManager.instance.isStandAlone)
+            this.isDefault = this.agencyTag == GameManager.instance.standAloneAgencyTag;
+        else if (PlayerPrefs.HasKey(this.agencyTag + "isDefault"))
+            this.isDefault = PlayerPrefs.GetInt(this.agencyTag + "isDefault") == 1;
+        if (PlayerPrefs.HasKey(this.agencyTag + "isFavorite"))
+            this.isFavorite = PlayerPrefs.GetInt(this.agencyTag + "isFavorite") == 1;
+        if (this.isDefault && !AgencyManager.instance.defaultAgencies.Contains(this))
+            AgencyManager.instance.defaultAgencies.Add(this);
+    }
+
+    public void MakeFavorite(bool shouldMakeFavorite)
+    {
+        this.isFavorite = shouldMakeFavorite;
+        PlayerPrefs.SetInt(this.agencyTag + "isFavorite", this.isFavorite ? 1 : 0);
+    }
+
+    public void MakeDefault(bool shouldMakeDefault)
+    {
+        this.isDefault = shouldMakeDefault;
+        PlayerPrefs.SetInt(this.agencyTag + "isDefault", this.isDefault ? 1 : 0);
+        if (!this.isDefault || AgencyManager.instance.defaultAgencies.Contains(this))
+            return;
+        AgencyManager.instance.defaultAgencies.Add(this);
+    }
+
+    public void ResetActiveServices()
+    {
+        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Service current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        this.activeServices = new System.Collections.Generic.List<Service>();
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void ResetActiveBuses()
+    {
+        this.ResetActiveServices();
+        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Bus current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        this.activeBuses = new System.Collections.Generic.List<Bus>();
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void ResetActiveStops()
+    {
+        this.ResetActiveServices();
+        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Stop current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        this.activeStops = new System.Collections.Generic.List<Stop>();
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void ResetActiveRoutes()
+    {
+        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Route current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        this.activeRoutes = new System.Collections.Generic.List<Route>();
+        if (Agency.onNewActive == null)
+            return;
+        Agency.onNewActive(true);
+    }
+
+    public void ResetActiveAll()
+    {
+        this.isSelectedMode = false;
+        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Service current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Stop current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Bus current = enumerator.Current;
+                bool flag;
+                current.showChildren = flag = false;
+                current.isActive = flag;
+            }
+        }
+        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+                enumerator.Current.isActive = false;
+        }
+        this.activeServices = new System.Collections.Generic.List<Service>();
+        this.activeStops = new System.Collections.Generic.List<Stop>();
+        this.activeBuses = new System.Collections.Generic.List<Bus>();
+        this.activeRoutes = new System.Collections.Generic.List<Route>();
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void SetActiveServices(System.Collections.Generic.List<Service> newActiveServices)
+    {
+        this.ResetActiveServices();
+        if (newActiveServices.Count <= 0)
+            return;
+        this.activeServices = newActiveServices;
+        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Service current1 = enumerator.Current;
+                Stop stop = current1.stop;
+                Direction direction = current1.direction;
+                Route route = current1.direction.route;
+                bool flag;
+                this.isSelectedMode = flag = true;
+                route.isActive = flag;
+                direction.isActive = flag;
+                stop.isActive = flag;
+                current1.isActive = flag;
+                stop.showChildren = true;
+                if (!this.activeRoutes.Contains(route))
+                    this.activeRoutes.Add(route);
+                if (!this.activeStops.Contains(stop))
+                    this.activeStops.Add(stop);
+            }
+        }
+        AgencyManager.instance.getNextbus = true;
+        VectorManager.instance.queRecalcAll = true;
+        if (Agency.onNewActive == null)
+            return;
+        Agency.onNewActive(true);
+    }
+
+    public void SetActiveBuses(System.Collections.Generic.List<Bus> newActiveBuses)
+    {
+        this.ResetActiveBuses();
+        if (newActiveBuses.Count <= 0)
+            return;
+        this.activeBuses = newActiveBuses;
+        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Bus current = enumerator.Current;
+                Route route = current.route;
+                bool flag;
+                this.isSelectedMode = flag = true;
+                current.isActive = flag;
+                route.isActive = flag;
+                current.showChildren = false;
+                if (!this.activeRoutes.Contains(route))
+                    this.activeRoutes.Add(route);
+            }
+        }
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void SetActiveStops(System.Collections.Generic.List<Stop> newActiveStops)
+    {
+        this.ResetActiveStops();
+        if (newActiveStops.Count <= 0)
+            return;
+        this.activeStops = newActiveStops;
+        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Stop current = enumerator.Current;
+                current.isActive = true;
+                current.showChildren = true;
+            }
+        }
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public void SetActiveRoutes(System.Collections.Generic.List<Route> newActiveRoutes)
+    {
+        this.ResetActiveAll();
+        if (newActiveRoutes.Count <= 0)
+            return;
+        this.activeRoutes = newActiveRoutes;
+        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Route current = enumerator.Current;
+                bool flag;
+                this.isSelectedMode = flag = true;
+                current.isActive = flag;
+            }
+        }
+        VectorManager.instance.queRecalcAll = true;
+    }
+
+    public bool FilterStops(int menuInt)
+    {
+        this.ResetActiveAll();
+        bool flag1 = false;
+        string lower = GUIManager.instance.searchTerm;
+        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.selectedRoutes.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+                enumerator.Current.isSelected = false;
+        }
+        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.selectedServices.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                Service current = enumerator.Current;
+                current.direction.route.isSelected = current.direction.isSelected = current.stop.isSelected = current.isSelected = false;
+            }
+        }
+        int num = 0;
+        this.selectedRoutes = new System.Collections.Generic.List<Route>();
+        this.selectedServices = new System.Collections.Generic.List<Service>();
+        System.Collections.Generic.HashSet<Service> serviceHashSet = new System.Collections.Generic.HashSet<Service>();
+        System.Collections.Generic.HashSet<Route> routeHashSet = new System.Collections.Generic.HashSet<Route>();
+        if (menuInt == 2)
+        {
+            Array.Sort<Stop>(this.stops, new Comparison<Stop>(this.CompareObDistance));
+            foreach (Stop current1 in this.stops)
+            {
+                if (current1.isRunning || GameManager.showClosed)
+                {
+                    foreach (Service current2 in current1.services)
+                    {
+                        if (current2.isRunning || GameManager.showClosed)
+                        {
+                            Direction direction = current2.direction;
+                            Route route = current2.direction.route;
+                            bool flag2 = false;
+                            if (num < 6 && GPSManager.instance.locationFound)
+                                flag2 = true;
+                            if (flag2 && lower.Length > 2)
+                                flag2 = current2.name.ToLower().Contains(lower.ToLower()) || route.name.ToLower().Contains(lower.ToLower()) ? true : false;
+                            if (flag2)
+                            {
+                                bool flag3;
+                                flag1 = flag3 = true;
+                                route.isSelected = flag3;
+                                direction.isSelected = flag3;
+                                current1.isSelected = flag3;
+                                current2.isSelected = flag3;
+                                if (!routeHashSet.Contains(route))
+                                    routeHashSet.Add(route);
+                                ++num;
+                                if (!serviceHashSet.Contains(current2))
+                                    serviceHashSet.Add(current2);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        else
+        {
+            foreach (Route current1 in this.routes)
+            {
+                if (current1.isRunning || GameManager.showClosed)
+                {
+                    foreach (Direction current2 in current1.directions)
+                    {
+                        foreach (Service current3 in current2.services)
+                        {
+                            if (current3.isRunning || GameManager.showClosed)
+                            {
+                                Stop stop = current3.stop;
+                                bool flag2 = false;
+                                if (menuInt == 0)
+                                    flag2 = true;
+                                else if (menuInt == 1)
+                                {
+                                    if (current3.isFavorite)
+                                        flag2 = true;
+                                }
+                                else if (menuInt == 2 && num < 6 && GPSManager.instance.locationFound)
+                                    flag2 = true;
+                                if (flag2 && lower.Length > 2)
+                                    flag2 = current3.name.ToLower().Contains(lower.ToLower()) || current1.name.ToLower().Contains(lower.ToLower()) ? true : false;
+                                if (flag2)
+                                {
+                                    bool flag3;
+                                    flag1 = flag3 = true;
+                                    current1.isSelected = flag3;
+                                    current2.isSelected = flag3;
+                                    stop.isSelected = flag3;
+                                    current3.isSelected = flag3;
+                                    if (!routeHashSet.Contains(current1))
+                                        routeHashSet.Add(current1);
+                                    ++num;
+                                    if (!serviceHashSet.Contains(current3))
+                                        serviceHashSet.Add(current3);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        if (routeHashSet.Count > 0)
+            this.selectedRoutes = System.Linq.Enumerable.ToList<Route>((System.Collections.Generic.IEnumerable<Route>) routeHashSet);
+        if (serviceHashSet.Count > 0)
+        {
+            this.selectedServices = System.Linq.Enumerable.ToList<Service>((System.Collections.Generic.IEnumerable<Service>) serviceHashSet);
+            this.selectedServices = System.Linq.Enumerable.ToList<Service>(System.Linq.Enumerable.OrderBy<Service, string>((System.Collections.Generic.IEnumerable<Service>) this.selectedServices, (Func<Service, string>) (s => s.stopId)));
+        }
+        return flag1;
+    }
+
+    public void LoadAgency(bool useAssetBundle)
+    {
+        if (!this.isSetup)
+        {
+            this.loadingProgress = 0.0f;
+            GUIManager.instance.showLoading = true;
+            if (useAssetBundle)
+            {
+                this.downloading = true;
+                Debug.Log((object) ("Loading AssetBundle version: " + this.version.ToString()));
+                string url = "http://busit-data.example/busit_abs/" + GameManager.instance.version.ToString() + "/Android/" + this.agencyTag + ".unity3d";
+                Debug.Log((object) ("Downloading: " + url + " version: " + (GameManager.instance.version + this.version).ToString()));
+                WebManager.instance.DownloadAssetBundle(url, GameManager.instance.version + this.version, new WebManager.SuccessDelegate<AssetBundle>(this.LoadAgencySuccess), new WebManager.FailureDelegate(this.LoadAgencyFailure), new WebManager.ProgressDelegate(this.LoadAgencyProgress));
+            }
+            else
+            {
+                new Task(this.LoadAgencyEnum(), true);
+            }
+        }
+        else
+            this.InitializeAgency();
+    }
+
+    public System.Collections.IEnumerator LoadAgencyEnum()
+    {
+        this.loadingProgress = 1f;
+        GUIManager.instance.showLoading = true;
+        yield return (object) null;
+        AgencyConfig resource = (AgencyConfig) Resources.Load("AgencyConfigs/" + this.agencyTag);
+        if ((UnityEngine.Object) resource != (UnityEngine.Object) null)
+            this.LoadAgencySuccess(resource);
+        else
+            Debug.Log((object) ("Load AgencyConfig Failed"));
+    }
+
+    private void LoadAgencySuccess(AssetBundle bundle)
+    {
+        this.loadingProgress = 1f;
+        Debug.Log((object)("LoadAgencySuccess: " + (bundle.mainAsset is AgencyConfig).ToString()));
+        string[] allAssetNames = bundle.GetAllAssetNames();
+        AgencyConfig agencyConfig = bundle.LoadAsset<AgencyConfig>(allAssetNames[0]);
+        if ((UnityEngine.Object) agencyConfig != (UnityEngine.Object) null)
+            this.LoadAgencySuccess(agencyConfig);
+        else
+            this.LoadAgencyFailure("Asset Bundle did not contain an AgencyConfig");
+        bundle.Unload(true);
+    }
+
+    private void LoadAgencySuccess(AgencyConfig config)
+    {
+        this.loadingProgress = 1f;
+        this.downloading = false;
+        this.routes = config.routes;
+        this.stops = config.stops;
+        this.InitializeAgency();
+        config = (AgencyConfig) null;
+    }
+
+    private void LoadAgencyFailure(string error)
+    {
+        Debug.Log((object) ("Loading Agency failed: " + error));
+        GUIManager.instance.showLoading = false;
+        GUIManager.instance.ShowMessage("Unable to load " + this.name, 3f);
+        AgencyManager.instance.UnloadAgency(this);
+    }
+
+    private void LoadAgencyProgress(float progress)
+    {
+        this.downloading = true;
+        this.loadingProgress = progress;
+    }
+
+    public void MoveAgency()
+    {
+        Debug.Log((object) ("Moving Agency: " + this.name));
+        GPSCoordinates gpsCenter = GPSManager.instance.gpsCenter;
+        this.ucsCenter = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
+        this.ucsMin = GPSConverter.ConvertGPStoUCS(this.gpsMin, gpsCenter);
+        this.ucsMax = GPSConverter.ConvertGPStoUCS(this.gpsMax, gpsCenter);
+        this.ucsBounds = new Bounds((Vector3) this.ucsCenter, (Vector3) (this.ucsMax - this.ucsMin));
+        Vector2 vector2 = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
+        Vector2 zero = vector2 != this.ucsOffset ? vector2 - this.ucsOffset : Vector2.zero;
+        this.ucsOffset = vector2;
+        foreach (Stop stop in this.stops)
+            stop.position = stop.position + zero;
+        foreach (Route route in this.routes)
+        {
+            route.routeLines.position = (Vector3) this.ucsOffset;
+            route.ucsMin = GPSConverter.ConvertGPStoUCS(route.gpsMin, gpsCenter);
+            route.ucsMax = GPSConverter.ConvertGPStoUCS(route.gpsMax, gpsCenter);
+            route.ucsCenter = (route.ucsMin + route.ucsMax) / 2f;
+            route.ucsBounds = new Bounds((Vector3) route.ucsCenter, (Vector3) (route.ucsMax - route.ucsMin));
+        }
+        foreach (Bus bus in this.buses)
+            bus.position = bus.position + zero;
+    }
+
+    public void InitializeAgency()
+    {
+        this.isActive = true;
+        if (!AgencyManager.instance.activeAgencies.Contains(this))
+            AgencyManager.instance.activeAgencies.Add(this);
+        this.busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
+        if ((UnityEngine.Object) this.agencyGameObject == (UnityEngine.Object) null)
+            this.agencyGameObject = new GameObject(this.agencyTag);
+        foreach (Stop stop in this.stops)
+        {
+            stop.agency = this;
+            if (!this.stopDictionary.ContainsKey(stop.stopId))
+                this.stopDictionary.Add(stop.stopId, stop);
+        }
+        foreach (Route route in this.routes)
+        {
+            route.agency = this;
+            if (!this.routeDictionary.ContainsKey(route.routeTag))
+                this.routeDictionary.Add(route.routeTag, route);
+            using (System.Collections.Generic.List<Direction>.Enumerator enumerator1 = route.directions.GetEnumerator())
+            {
+                while (enumerator1.MoveNext())
+                {
+                    Direction current1 = enumerator1.Current;
+                    current1.route = route;
+                    using (System.Collections.Generic.List<Service>.Enumerator enumerator2 = current1.services.GetEnumerator())
+                    {
+                        while (enumerator2.MoveNext())
+                        {
+                            Service current2 = enumerator2.Current;
+                            current2.direction = current1;
+                            current2.LoadPrefs();
+                            if (this.stopDictionary.ContainsKey(current2.stopId))
+                            {
+                                Stop stop = this.stopDictionary[current2.stopId];
+                                current2.stop = stop;
+                                if (!System.Linq.Enumerable.Contains<Service>((System.Collections.Generic.IEnumerable<Service>) stop.services, current2))
+                                    stop.AddService(current2);
+                            }
+                        }
+                    }
+                }
+            }
+            route.Initialize();
+            route.showChildren = false;
+        }
+        this.MoveAgency();
+        if (PlayerPrefs.HasKey("showClosed"))
+            GameManager.showClosed = PlayerPrefs.GetInt("showClosed") == 1;
+        GUIManager.instance.SetState(GUIManager.GuiState.hideList);
+        GUIManager.instance.showLoading = false;
+        GUIManager.instance.menuInt = 0;
+        if (GameManager.launchCount <= 1)
+            GUIManager.instance.showInstructions = true;
+        if (!this.isDefault)
+            this.MakeDefault(true);
+        AgencyManager.instance.ResetUcsBounds();
+        AgencyManager.instance.FilterStops(0, false);
+        AgencyManager.instance.ZoomExtents(Vector2.zero, false);
+        AgencyManager.instance.ResetCamera();
+        GameManager.instance.ShowBuses(true);
+        AgencyManager.instance.getBusLocations = true;
+        VectorManager.instance.queRecalcAll = true;
+        this.SendAgencyState();
+        Debug.Log((object) ("Agency Loaded: " + this.name));
+        this.isSetup = true;
+    }
+
+    public void Unload()
+    {
+        this.isActive = false;
+        this.showChildren = false;
+        foreach (Route route in this.routes)
+            route.routeLines.Destroy();
+        this.MakeDefault(false);
+    }
+
+    public void GetBuses()
+    {
+        using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+                enumerator.Current.Value.stillExists = false;
+        }
+        string str1 = this.agencyTag == "umd-cpark" || this.agencyTag == "umd-balto" ? this.agencyTag.Substring(0, 3) : this.agencyTag;
+        switch (this.type)
+        {
+            case Agency.Type.transloc:
+                string url1 = "http://busit-data.example/busit_api/transloc/get_tl_vehicles.php?agencies=" + WWW.EscapeURL(this.agencyTag);
+                WebManager.instance.DownloadText(url1, new WebManager.SuccessDelegate<string>(this.GetBusesSuccess_TL), new WebManager.FailureDelegate(this.GetBusesFailure), (WebManager.ProgressDelegate) null);
+                break;
+            case Agency.Type.nextbus:
+                string url2 = "http://webservices.nextbus.com/service/publicXMLFeed?command=vehicleLocations&a=" + str1 + "&t=0";
+                WebManager.instance.DownloadText(url2, new WebManager.SuccessDelegate<string>(this.GetBusesSuccess_NB), new WebManager.FailureDelegate(this.GetBusesFailure), (WebManager.ProgressDelegate) null);
+                break;
+        }
+    }
+
+    private void GetBusesSuccess_TL(string text)
+    {
+        try
+        {
+            this.retryGetBuses = true;
+            if ((int) text.Length <= 1)
+                return;
+            System.Collections.IDictionary dictionary1 = (System.Collections.IDictionary) MiniJSON.Json.Deserialize(text);
+            if (dictionary1 == null)
+                return;
+            DateTime d = DateTime.Now;
+            if (dictionary1["generated_on"] != null)
+                d = DateTime.Parse(dictionary1["generated_on"].ToString());
+            if (dictionary1["data"] == null)
+                return;
+            System.Collections.IDictionary dictionary2 = (System.Collections.IDictionary) dictionary1["data"];
+            if (dictionary2[(object) this.agencyTag] == null)
+                return;
+            int num = 0;
+            System.Collections.IList list = (System.Collections.IList) dictionary2[(object) this.agencyTag];
+            if (list != null)
+            {
+                this.hasBuses = true;
+                foreach (Route route in this.routes)
+                    route.hasBuses = false;
+                foreach (System.Collections.IDictionary dictionary3 in list)
+                {
+                    Bus bus1 = new Bus();
+                    string index1 = string.Empty;
+                    Vector2 position = Vector2.zero;
+                    int num1 = 0;
+                    if (dictionary3["heading"] != null)
+                        num1 = int.Parse(dictionary3["heading"].ToString());
+                    if (dictionary3["vehicle_id"] != null)
+                        index1 = dictionary3["vehicle_id"].ToString();
+                    if (dictionary3["location"] != null)
+                    {
+                        System.Collections.IDictionary dictionary4 = (System.Collections.IDictionary) dictionary3["location"];
+                        GPSCoordinates coordinates = new GPSCoordinates(double.Parse(dictionary4["lat"].ToString()), double.Parse(dictionary4["lng"].ToString()));
+                        position = GPSConverter.ConvertGPStoUCS(coordinates, this.gpsCenter);
+                    }
+                    if (this.busDictionary.ContainsKey(index1))
+                    {
+                        bus1 = this.busDictionary[index1];
+                        bus1.stillExists = true;
+                        bus1.objectNumber = -1;
+                        if (position != bus1.position)
+                            VectorManager.instance.PositionBus(bus1, position, num1, 1f);
+                    }
+                    else
+                    {
+                        bus1.busId = index1;
+                        bus1.objectNumber = -1;
+                        bus1.position = position;
+                        bus1.heading = num1;
+                        this.busDictionary.Add(index1, bus1);
+                        bus1.stillExists = true;
+                    }
+                    if (dictionary3["call_name"] != null)
+                        bus1.name = dictionary3["call_name"].ToString();
+                    if (dictionary3["tracking_status"] != null)
+                        bus1.predictable = dictionary3["tracking_status"].ToString() == "up";
+                    if (dictionary3["last_updated_on"] != null)
+                        bus1.secsSinceReport = (int) (d - DateTime.Parse(dictionary3["last_updated_on"].ToString())).TotalSeconds;
+                    bus1.timeOfReport = UnityEngine.Time.time;
+                    if (dictionary3["speed"] != null)
+                        bus1.speed = 0.2777778f * float.Parse(dictionary3["speed"].ToString());
+                    if (dictionary3["route_id"] != null)
+                        bus1.routeTag = dictionary3["route_id"].ToString();
+                    if (this.routeDictionary.ContainsKey(bus1.routeTag))
+                    {
+                        bus1.route = this.routeDictionary[bus1.routeTag];
+                        bus1.direction = System.Linq.Enumerable.First<Direction>((System.Collections.Generic.IEnumerable<Direction>) bus1.route.directions);
+                        if (bus1.route != null)
+                        {
+                            bus1.route.hasBuses = true;
+                            if (!this.buses.Contains(bus1))
+                                this.buses.Add(bus1);
+                        }
+                    }
+                    ++num;
+                }
+                System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
+                using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        System.Collections.Generic.KeyValuePair<string, Bus> current = enumerator.Current;
+                        if (!current.Value.stillExists)
+                            stringList.Add(current.Key);
+                    }
+                }
+                using (System.Collections.Generic.List<string>.Enumerator enumerator = stringList.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                        this.busDictionary.Remove(enumerator.Current);
+                }
+                System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
+                using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.buses.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        Bus current = enumerator.Current;
+                        if (!current.stillExists)
+                            busList.Add(current);
+                    }
+                }
+                using (System.Collections.Generic.List<Bus>.Enumerator enumerator = busList.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                        this.buses.Remove(enumerator.Current);
+                }
+            }
+            else
+                this.hasBuses = false;
+            if (Agency.onNewBuses == null)
+                return;
+            Agency.onNewBuses(false);
+        }
+        catch (Exception ex)
+        {
+            Debug.Log((object) ("Failed to parse JSON from GetBuses. Error: " + ex.Message + "\nText:\n:" + text));
+        }
+    }
+
+    private void GetBusesSuccess_NB(string text)
+    {
+        this.retryGetBuses = true;
+        if ((int) text.Length <= 1)
+            return;
+        XMLParser xmlParser = new XMLParser();
+        XMLNodeList nodeList = xmlParser.Parse(text).GetNodeList("body>0>vehicle");
+        int num = 0;
+        if (nodeList != null)
+        {
+            this.hasBuses = true;
+            foreach (Route route in this.routes)
+                route.hasBuses = false;
+            for (int index = 0; index < ((System.Collections.ArrayList) nodeList).Count; ++index)
+            {
+                XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
+                Bus bus1 = new Bus();
+                string namedAttribute1 = BELTAZO3D.GetNamedAttribute(xmlNode, "id");
+                double double1 = double.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "lat"));
+                double double2 = double.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "lon"));
+                Vector2 position = GPSConverter.ConvertGPStoUCS(new GPSCoordinates(double1, double2), GPSManager.instance.gpsCenter);
+                int num1 = int.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "heading"));
+                if (this.busDictionary.ContainsKey(namedAttribute1))
+                {
+                    bus1 = this.busDictionary[namedAttribute1];
+                    bus1.stillExists = true;
+                    bus1.objectNumber = -1;
+                    if (position != bus1.position)
+                        VectorManager.instance.PositionBus(bus1, position, num1, 1f);
+                }
+                else
+                {
+                    bus1.busId = namedAttribute1;
+                    bus1.name = namedAttribute1;
+                    bus1.objectNumber = -1;
+                    bus1.position = position;
+                    bus1.heading = num1;
+                    this.busDictionary.Add(namedAttribute1, bus1);
+                    bus1.stillExists = true;
+                }
+                bus1.predictable = BELTAZO3D.GetNamedAttribute(xmlNode, "predictable") == "true";
+                bus1.secsSinceReport = int.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "secsSinceReport"));
+                bus1.timeOfReport = UnityEngine.Time.time;
+                string namedAttribute2 = BELTAZO3D.GetNamedAttribute(xmlNode, "speedKmHr");
+                if (!string.IsNullOrEmpty(namedAttribute2))
+                    bus1.speed = 0.2777778f * float.Parse(namedAttribute2);
+                bus1.dirTag = BELTAZO3D.GetNamedAttribute(xmlNode, "dirTag");
+                bus1.routeTag = BELTAZO3D.GetNamedAttribute(xmlNode, "routeTag");
+                if (this.routeDictionary.ContainsKey(bus1.routeTag))
+                {
+                    bus1.route = this.routeDictionary[bus1.routeTag];
+                    bus1.direction = new Direction(bus1.dirTag);
+                    if (bus1.route != null)
+                    {
+                        bus1.route.hasBuses = true;
+                        if (!this.buses.Contains(bus1))
+                            this.buses.Add(bus1);
+                        foreach (Direction direction in bus1.route.directions)
+                        {
+                            if (direction.dirTag == bus1.dirTag)
+                            {
+                                bus1.direction = direction;
+                                break;
+                            }
+                        }
+                    }
+                }
+                ++num;
+            }
+            System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
+            using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    System.Collections.Generic.KeyValuePair<string, Bus> current = enumerator.Current;
+                    if (!current.Value.stillExists)
+                        stringList.Add(current.Key);
+                }
+            }
+            using (System.Collections.Generic.List<string>.Enumerator enumerator = stringList.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                    this.busDictionary.Remove(enumerator.Current);
+            }
+            System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
+            using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.buses.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    Bus current = enumerator.Current;
+                    if (!current.stillExists)
+                        busList.Add(current);
+                }
+            }
+            using (System.Collections.Generic.List<Bus>.Enumerator enumerator = busList.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                    this.buses.Remove(enumerator.Current);
+            }
+        }
+        else
+            this.hasBuses = false;
+        if (Agency.onNewBuses == null)
+            return;
+        Agency.onNewBuses(false);
+    }
+
+    private void GetBusesFailure(string error)
+    {
+        Debug.Log((object) ("Failed GetBuses: " + error));
+        this.buses = new System.Collections.Generic.List<Bus>();
+        this.busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
+        if (Agency.onNewBuses != null)
+            Agency.onNewBuses(true);
+        if (!this.retryGetBuses)
+            return;
+        this.retryGetBuses = false;
+        this.GetBuses();
+    }
+
+    public void GetAlerts()
+    {
+        string str = this.agencyTag == "umd-cpark" || this.agencyTag == "umd-balto" ? this.agencyTag.Substring(0, 3) : this.agencyTag;
+        string url = "http://webservices.nextbus.com/service/publicXMLFeed?command=messages&a=" + str;
+        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.GetAlertsSuccess), new WebManager.FailureDelegate(this.GetAlertsFailure), (WebManager.ProgressDelegate) null);
+    }
+
+    private void GetAlertsSuccess(string text)
+    {
+        if ((int) text.Length <= 1)
+            return;
+        XMLNodeList nodeList = new XMLParser().Parse(text).GetNodeList("body>0>route>0>message");
+        if (nodeList == null)
+            return;
+        this.alerts = new Alert[((System.Collections.ArrayList) nodeList).Count];
+        for (int index = 0; index < ((System.Collections.ArrayList) nodeList).Count; ++index)
+        {
+            XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
+            this.alerts[index] = new Alert();
+            this.alerts[index].text = BELTAZO3D.GetInnerText(xmlNode, "text>0>_text");
+        }
+    }
+
+    private void GetAlertsFailure(string error)
+    {
+        Debug.Log((object) ("Failed GetAlerts: " + error));
+        this.alerts = new Alert[0];
+    }
+
+    public void GetTweets()
+    {
+        if (!string.IsNullOrEmpty(this.twitterUsername))
+        {
+            string str = WWW.EscapeURL(this.twitterUsername);
+            string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/get_twitter.php?screen_name=" + str + "&count=10";
+            WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.GetTweetsSuccess), new WebManager.FailureDelegate(this.GetTweetsFailure), (WebManager.ProgressDelegate) null);
+        }
+        else
+            this.GetTweetsFailure("No username");
+    }
+
+    private void GetTweetsSuccess(string text)
+    {
+        try
+        {
+            System.Collections.IList list = (System.Collections.IList) MiniJSON.Json.Deserialize(text);
+            this.tweets = new Tweet[list.Count];
+            for (int index = 0; index < list.Count; ++index)
+            {
+                System.Collections.IDictionary dictionary = list[index] as System.Collections.IDictionary;
+                Tweet tweet = new Tweet();
+                tweet.created_at = dictionary["created_at"].ToString().Replace(" +0000 2013", string.Empty);
+                tweet.id_str = (string) dictionary["id_str"];
+                tweet.text = (string) dictionary["text"];
+                string str = this.Linkify(tweet.text);
+                if (str != string.Empty)
+                    tweet.link = str;
+                tweet.source = (string) dictionary["source"];
+                tweet.truncated = (bool) dictionary["truncated"];
+                tweet.favorited = (bool) dictionary["favorited"];
+                tweet.retweeted = (bool) dictionary["retweeted"];
+                this.tweets[index] = tweet;
+            }
+        }
+        catch (Exception ex)
+        {
+            Debug.Log((object) ("Failed to parse JSON from Twitter Predictions. Error: " + ex.Message + "\nText:\n:" + text));
+        }
+    }
+
+    private void GetTweetsFailure(string error)
+    {
+        Debug.Log((object) ("Failed GetTweets: " + error));
+        this.tweets = new Tweet[0];
+    }
+
+    private string Linkify(string SearchText)
+    {
+        SearchText = SearchText.Replace("&nbsp;", " ");
+        System.Text.RegularExpressions.MatchCollection matchCollection = new System.Text.RegularExpressions.Regex("\\b(((\\S+)?)(@|mailto\\:|(news|(ht|f)tp(s?))\\://)\\S+)\\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Matches(SearchText);
+        string str = string.Empty;
+        foreach (System.Text.RegularExpressions.Match match in matchCollection)
+        {
+            if (match.Value.StartsWith("http"))
+            {
+                SearchText = SearchText.Replace(match.Value, "<a href='" + match.Value + "'>" + match.Value + "</a>");
+                str = match.Value;
+            }
+        }
+        return str;
+    }
+
+    public void SendAgencyState()
+    {
+        string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_launch.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag;
+        Debug.Log((object) ("Sending Launch info to BELTAZO: " + url));
+        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.SendAgencyStateSuccess), new WebManager.FailureDelegate(this.SendAgencyStateFailure), (WebManager.ProgressDelegate) null);
+    }
+
+    private void SendAgencyStateSuccess(string text)
+    {
+        Debug.Log((object) "Launch message Sent to BELTAZO");
+    }
+
+    private void SendAgencyStateFailure(string error)
+    {
+        Debug.Log((object) ("Seems Launch Update didn't work" + error));
+    }
+
+    public void SendLocation()
+    {
+        string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_location.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag + "&lat=" + GPSManager.instance.gpsLocation.latitude + "&lon=" + GPSManager.instance.gpsLocation.longitude + "&showLocation=" + (GameManager.showLocation ? 1 : 0).ToString();
+        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.SendLocationSuccess), new WebManager.FailureDelegate(this.SendLocationFailure), (WebManager.ProgressDelegate) null);
+    }
+
+    private void SendLocationSuccess(string text)
+    {
+        Debug.Log((object) "Location message Sent to BELTAZO");
+    }
+
+    private void SendLocationFailure(string error)
+    {
+        Debug.Log((object) ("Seems Location Update didn't work" + error));
+    }
+
+    public void AskToMakeDefault(bool resetAgencies)
+    {
+        if (this.isDefault)
+            return;
+        string message = "Would you like to load\n" + this.name + "\nwhen Bus it! first starts?";
+        GUIManager.instance.ShowPopup(new Popup(message, "No Thanks", "OK", (Action) null, (Action) (() =>
+        {
+            if (resetAgencies)
+            {
+                foreach (Agency agency in AgencyManager.instance.agencies)
+                    agency.MakeDefault(false);
+            }
+            this.MakeDefault(true);
+        })));
+    }
+
+    public void ResetUcsBounds()
+    {
+        Bounds bounds = new Bounds();
+        foreach (Route current in this.routes)
+        {
+            if (current.isRunning || GameManager.showClosed)
+            {
+                if (bounds.size == Vector3.zero)
+                    bounds = new Bounds((Vector3) current.ucsCenter, Vector3.zero);
+                bounds.Encapsulate((Vector3) current.ucsMin);
+                bounds.Encapsulate((Vector3) current.ucsMax);
+            }
+        }
+        if (bounds.size != Vector3.zero)
+        {
+            this.ucsCenter = (Vector2) bounds.center;
+            this.ucsMin = (Vector2) bounds.min;
+            this.ucsMax = (Vector2) bounds.max;
+            this.ucsBounds = bounds;
+        }
+        else
+        {
+            GPSCoordinates gpsCenter = GPSManager.instance.gpsCenter;
+            this.ucsCenter = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
+            this.ucsMin = GPSConverter.ConvertGPStoUCS(this.gpsMin, gpsCenter);
+            this.ucsMax = GPSConverter.ConvertGPStoUCS(this.gpsMax, gpsCenter);
+            this.ucsBounds = new Bounds((Vector3) this.ucsCenter, (Vector3) (this.ucsMax - this.ucsMin));
+        }
+    }
+
+    private int compareStopDistanceToTouch(Stop a, Stop b)
+    {
+        float num1 = (a.position - AgencyManager.instance.touchPoint).sqrMagnitude;
+        float num2 = (b.position - AgencyManager.instance.touchPoint).sqrMagnitude;
+        return num1.CompareTo(num2);
+    }
+
+    private int compareServiceDistanceToTouch(Service a, Service b)
+    {
+        float num1 = (a.stop.position - AgencyManager.instance.touchPoint).sqrMagnitude;
+        float num2 = (b.stop.position - AgencyManager.instance.touchPoint).sqrMagnitude;
+        return num1.CompareTo(num2);
+    }
+
+    private int CompareObDistance(Stop a, Stop b)
+    {
+        float num1 = (a.position - GPSManager.instance.ucsLocation).sqrMagnitude;
+        float num2 = (b.position - GPSManager.instance.ucsLocation).sqrMagnitude;
+        return num1.CompareTo(num2);
+    }
+
+    public enum Type
+    {
+        transloc,
+        nextbus,
+    }
+
+    public delegate void selectionHandler(bool selectedFound);
+
+    public delegate void activeHandler(bool didReset);
+
+    public delegate void busHandler(bool didReset);
+}
