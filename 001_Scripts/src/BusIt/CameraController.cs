@@ -299,7 +299,7 @@ public class CameraController : MonoBehaviour {
 		}
 	}
 	
-	public void SetViewToBounds (Bounds bounds, bool onlyIfZoomIn) {
+	public void SetViewToBounds (Bounds bounds, bool onlyIfZoomIn = false) {
 		
 		if(!GameManager.adFree){
 			float pixelsPerViewport = DeviceDetector.bannerSize * (bounds.size.y / mapScreenHeight);

@@ -100,15 +100,15 @@ public class Route : GUIObject
         switch (DeviceDetector.preformanceLevel)
         {
             case DeviceDetector.PerformanceLevel.high:
-                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 45f, LineWork.LineType.RoundedSpline);	// set a minumum segment length of 10, and subdivide the a bit for every 45 degrees of rotation
+                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 45f, LineWork.LineType.RoundedLines);	// set a minumum segment length of 10, and subdivide the a bit for every 45 degrees of rotation
                 break;
 
             case DeviceDetector.PerformanceLevel.medium:
-                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 135f, LineWork.LineType.Line);	// set a minumum segment length of 10, and subdivide the a bit for every 135 degrees of rotation
+                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 135f, LineWork.LineType.WeldedLines);	// set a minumum segment length of 10, and subdivide the a bit for every 135 degrees of rotation
                 break;
 
             case DeviceDetector.PerformanceLevel.low:
-                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 135f, LineWork.LineType.Simple);	// set a minumum segment length of 10, and subdivide the a bit for every 135 degrees of rotation
+                routeLines = new LineWork(routeTag, path, color, VectorManager.instance.lineMaterial, 10.0f, 135f, LineWork.LineType.SimpleLines);	// set a minumum segment length of 10, and subdivide the a bit for every 135 degrees of rotation
                 break;
 
         }

@@ -573,13 +573,13 @@ public class Agency : GUIObject
             route.agency = this;
             if (!this.routeDictionary.ContainsKey(route.routeTag))
                 this.routeDictionary.Add(route.routeTag, route);
-            using (System.Collections.Generic.List<Direction>.Enumerator enumerator1 = route.directions.GetEnumerator())
+            using (System.Collections.Generic.IEnumerator<Direction> enumerator1 = ((System.Collections.Generic.IEnumerable<Direction>) route.directions).GetEnumerator())
             {
                 while (enumerator1.MoveNext())
                 {
                     Direction current1 = enumerator1.Current;
                     current1.route = route;
-                    using (System.Collections.Generic.List<Service>.Enumerator enumerator2 = current1.services.GetEnumerator())
+                    using (System.Collections.Generic.IEnumerator<Service> enumerator2 = ((System.Collections.Generic.IEnumerable<Service>) current1.services).GetEnumerator())
                     {
                         while (enumerator2.MoveNext())
                         {
@@ -794,11 +794,11 @@ public class Agency : GUIObject
             {
                 XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
                 Bus bus1 = new Bus();
-                string namedAttribute1 = BELTAZO3D.GetNamedAttribute(xmlNode, "id");
-                double double1 = double.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "lat"));
-                double double2 = double.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "lon"));
+                string namedAttribute1 = VALVAVO.GetNamedAttribute(xmlNode, "id");
+                double double1 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"));
+                double double2 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lon"));
                 Vector2 position = GPSConverter.ConvertGPStoUCS(new GPSCoordinates(double1, double2), GPSManager.instance.gpsCenter);
-                int num1 = int.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "heading"));
+                int num1 = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "heading"));
                 if (this.busDictionary.ContainsKey(namedAttribute1))
                 {
                     bus1 = this.busDictionary[namedAttribute1];
@@ -817,14 +817,14 @@ public class Agency : GUIObject
                     this.busDictionary.Add(namedAttribute1, bus1);
                     bus1.stillExists = true;
                 }
-                bus1.predictable = BELTAZO3D.GetNamedAttribute(xmlNode, "predictable") == "true";
-                bus1.secsSinceReport = int.Parse(BELTAZO3D.GetNamedAttribute(xmlNode, "secsSinceReport"));
+                bus1.predictable = VALVAVO.GetNamedAttribute(xmlNode, "predictable") == "true";
+                bus1.secsSinceReport = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "secsSinceReport"));
                 bus1.timeOfReport = UnityEngine.Time.time;
-                string namedAttribute2 = BELTAZO3D.GetNamedAttribute(xmlNode, "speedKmHr");
+                string namedAttribute2 = VALVAVO.GetNamedAttribute(xmlNode, "speedKmHr");
                 if (!string.IsNullOrEmpty(namedAttribute2))
                     bus1.speed = 0.2777778f * float.Parse(namedAttribute2);
-                bus1.dirTag = BELTAZO3D.GetNamedAttribute(xmlNode, "dirTag");
-                bus1.routeTag = BELTAZO3D.GetNamedAttribute(xmlNode, "routeTag");
+                bus1.dirTag = VALVAVO.GetNamedAttribute(xmlNode, "dirTag");
+                bus1.routeTag = VALVAVO.GetNamedAttribute(xmlNode, "routeTag");
                 if (this.routeDictionary.ContainsKey(bus1.routeTag))
                 {
                     bus1.route = this.routeDictionary[bus1.routeTag];
@@ -916,7 +916,7 @@ public class Agency : GUIObject
         {
             XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
             this.alerts[index] = new Alert();
-            this.alerts[index].text = BELTAZO3D.GetInnerText(xmlNode, "text>0>_text");
+            this.alerts[index].text = VALVAVO.GetInnerText(xmlNode, "text>0>_text");
         }
     }
 

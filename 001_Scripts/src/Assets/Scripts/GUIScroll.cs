@@ -15,7 +15,7 @@ public class GUIScroll : GUIObject {
 
 	public void CheckForScroll() {
 		if (Input.touchCount == 1) {
-			Vector2 position = PLP3D.ScreenToGUIPoint(Input.GetTouch(0).position);
+			Vector2 position = VALVAVO.ScreenToGUIPoint(Input.GetTouch(0).position);
 			Touch touch = Input.GetTouch(0);
 
 			//if touch starts

@@ -1,21 +1,9 @@
 using UnityEngine;
 using System;
 
-public class Popup {
+public partial class Popup {
 
-	public string text;
-	public string yesText;
-	public string yesLink;
-	public string yesMessage;
-	public Action yesAction;
-	public string noText;
-	public string noLink;
-	public string noMessage;
-	public Action noAction;
 	public bool isLink = false;
-
-	public Popup() {
-	}
 
 	public Popup(string t, string n, string y, Action nA, Action yA) {
 		text = t;

@@ -182,7 +182,7 @@ public class AgencyManager : MonoBehaviour
 	}
 	
 	
-	public void ZoomExtents(Vector2 pos, bool onlyIfZoomIn)
+	public void ZoomExtents(Vector2 pos = default(Vector2), bool onlyIfZoomIn = false)
 	{
 		ResetSelectedBounds();
 		
@@ -785,6 +785,8 @@ public class AgencyManager : MonoBehaviour
 				
 				if(agencyNew) {
 					updateAgency = new Agency();
+					updateAgency.agencyTag = agencyTag;
+					updateAgency.LoadPrefs();
 					AddAgency(updateAgency);
 					updateRegion.AddAgency(updateAgency);
 				}

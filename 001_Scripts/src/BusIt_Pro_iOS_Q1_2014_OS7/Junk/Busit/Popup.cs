@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public class Popup {
+public partial class Popup {
 	
 	public string text;
 	public string _yesText;//Yes

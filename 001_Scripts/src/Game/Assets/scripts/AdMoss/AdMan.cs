@@ -595,7 +595,7 @@ public class AdMan : MonoBehaviour
 	public void RemoveAds() 
 	{
 		GameManager.adFree = true;
-		PlayerPrefs.SetInt("GameManager.adFree", 1);
+		PlayerPrefs.SetInt("adFree", 1);
 		if(bannerNetwork != null) bannerNetwork.HideBanner();
 		if(interstitialNetwork != null) interstitialNetwork.HideInterstitial();
 		if(onPauseAds != null)

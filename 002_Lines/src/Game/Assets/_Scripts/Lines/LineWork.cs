@@ -53,6 +53,8 @@ public class LineWork
 		Init (name, color, material, width, breakAngle, type);
 	}
 	
+	public LineWork (string name, Vector2[] points, Color color, Material material) : this(name, points, color, material, 1f, 0f, LineType.Points) {}
+	
 	public LineWork (string name, Vector2[][] pointParts, Color color, Material material, float width, float breakAngle, LineType type = LineType.WeldedLines)
 	{					
 		this.pointParts    = pointParts;
