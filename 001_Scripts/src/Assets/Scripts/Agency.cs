@@ -129,7 +129,8 @@ public class Agency : GUIObject
     {
         this.isDefault = shouldMakeDefault;
         PlayerPrefs.SetInt(this.agencyTag + "isDefault", this.isDefault ? 1 : 0);
-        if (!this.isDefault || AgencyManager.instance.defaultAgencies.Contains(this))
+        AgencyManager.instance.defaultAgencies.Remove(this);
+        if (!this.isDefault)
             return;
         AgencyManager.instance.defaultAgencies.Add(this);
     }
@@ -560,6 +561,8 @@ public class Agency : GUIObject
         if (!AgencyManager.instance.activeAgencies.Contains(this))
             AgencyManager.instance.activeAgencies.Add(this);
         this.busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
+        this.stopDictionary = new System.Collections.Generic.Dictionary<string, Stop>();
+        this.routeDictionary = new System.Collections.Generic.Dictionary<string, Route>();
         if ((UnityEngine.Object) this.agencyGameObject == (UnityEngine.Object) null)
             this.agencyGameObject = new GameObject(this.agencyTag);
         foreach (Stop stop in this.stops)

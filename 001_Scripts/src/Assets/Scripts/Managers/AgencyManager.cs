@@ -824,6 +824,7 @@ public class AgencyManager : MonoBehaviour
 							Debug.Log("Active Agency version has changed. Reloading "+updateAgency.agencyTag);
 							updateAgency.version = agencyVersion;
 							UnloadAgency(updateAgency);
+							updateAgency.isSetup = false;
 							LoadAgency(updateAgency,false);
 						} 
 						else {
