@@ -361,7 +361,7 @@ public class AgencyManager : MonoBehaviour
 	{
 		bool busesAreThere = false;
 		foreach(Agency agency in activeAgencies) {
-			busesAreThere = agency.FilterStops(menuInt);
+			busesAreThere |= agency.FilterStops(menuInt);
 		}
 		ResetSelectedBounds();
 		if(resetView && busesAreThere) {
