@@ -671,7 +671,7 @@ public class GUIManager : MonoBehaviour {
 				
 					if(!string.IsNullOrEmpty(bus.direction.name)) {
 						string towards = bus.direction.name.ToLower().StartsWith("towards ") || bus.direction.name.ToLower().StartsWith("to ") ? string.Empty : "towards ";
-						DrawTitle(bus, bus.route.color, textColor, "#" + bus.name + " " + bus.route.ShortName + " " + towards + bus.direction.name + " @ " + ((int)(bus.speed * .621371f)) + "mph", GUI.skin.label, new GUIContent(stop_small_bus), true);
+						DrawTitle(bus, bus.route.color, textColor, "#" + bus.name + " " + bus.route.ShortName + " " + towards + bus.direction.name + " @ " + ((int)(bus.speed * 2.236936f)) + "mph", GUI.skin.label, new GUIContent(stop_small_bus), true);
 					} else {
 						DrawTitle(bus, bus.route.color, textColor, "#" + bus.name + " " + bus.route.name, GUI.skin.label, new GUIContent(stop_small_bus), true);
 					}
