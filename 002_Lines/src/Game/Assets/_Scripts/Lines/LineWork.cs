@@ -976,6 +976,7 @@ public class LineWork
 				
 				if(ptIdx >= startIndex && ptIdx <= endIndex)
                 {
+				    if(ptIdx == startIndex) s_indices[t - 1] = v;
 				    if(BreakLine(p0, p1, p2, s_breakAngle))
 				    {
 				        //Set Indices
@@ -989,6 +990,7 @@ public class LineWork
 					    s_indices[t++] = v++;				
 				    }
                 }
+				else if(ptIdx < startIndex) v += BreakLine(p0, p1, p2, s_breakAngle) ? 4 : 2;
 				p0 = p1;
                 ptIdx ++;
 			}		
