@@ -57,7 +57,7 @@ public class GPSManager : MonoBehaviour
 			{
 				Debug.Log("Location Services Not enabled");
 				if (onFailed != null) { onFailed(false, true); }
-				yield break;
+				StopUpdatingLocation(); yield break;
 			}
 			Input.location.Start(30, 10);
 			maxWait = 20;
@@ -72,13 +72,13 @@ public class GPSManager : MonoBehaviour
 				Debug.Log("GPS Initialization Timed out");
 				timedOut = true;
 				if (onFailed != null) { onFailed(true, false); }
-				yield break;
+				StopUpdatingLocation(); yield break;
 			}
 			if (Input.location.status == LocationServiceStatus.Failed)
 			{
 				Debug.Log("Unable to determine device location");
 				if (onFailed != null) { onFailed(false, false); }
-				yield break;
+				StopUpdatingLocation(); yield break;
 			}
 			while (maxWait > 0 && Input.location.status == LocationServiceStatus.Running)
 			{					
