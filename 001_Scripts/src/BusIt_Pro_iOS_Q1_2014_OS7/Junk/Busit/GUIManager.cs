@@ -1536,7 +1536,7 @@ public class GUIManager : MonoBehaviour {
 	
 	public void HideAllMessages() {
 		
-		for(int i = 0; i < messageGUI.messages.Count; i++) {
+		for(int i = messageGUI.messages.Count - 1; i >= 0; i--) {
 			GUIMessageLine message = messageGUI.messages[i];
 			messageGUI.HideMessage(message);
 		}
