@@ -190,7 +190,6 @@ public class AdMan : MonoBehaviour
 				requestVideoAttempts = 0;
 				warnedPendingAd = false;
 				requestedVideo = true;
-				videoPriority = cycleThroughVideoNetworks && videoPriority < videoAdPriority.Length - 1 ? videoPriority+1 : 0;
 				RequestVideo();
 			}
 		}
