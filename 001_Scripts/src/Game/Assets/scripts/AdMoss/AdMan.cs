@@ -18,9 +18,9 @@ public class AdMan : MonoBehaviour
 	public int videoPeriodicFrequency = 30;
 	public int daysBeforeAds = 0;
 
-	private AdMan_AdNetwork[] bannerAdPriority;
-	private AdMan_AdNetwork[] interstitialAdPriority;
-	private AdMan_AdNetwork[] videoAdPriority;
+	private AdMan_AdNetwork[] bannerAdPriority = new AdMan_AdNetwork[0];
+	private AdMan_AdNetwork[] interstitialAdPriority = new AdMan_AdNetwork[0];
+	private AdMan_AdNetwork[] videoAdPriority = new AdMan_AdNetwork[0];
 	public AdMan_AdNetwork[] adNetworks;
 
 	private int bannerPriority = -1;
