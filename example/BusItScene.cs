@@ -2,6 +2,7 @@
 // and the managers, with what the scene's inspector would hold (empty regions and agencies, blank
 // placeholder materials and textures named after their fields, the GPS radius object, a placeholder skin).
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
@@ -27,8 +28,7 @@ public static class BusItScene
 	public static void Play(string dataDir)
 	{
 		Host.Reset(dataDir);
-		ResetStatics(typeof(GameManager).Assembly);
-		ResetStatics(typeof(Prime31.GoogleIAB).Assembly);
+		ResetStatics(typeof(GameManager).Assembly, typeof(Prime31.GoogleIAB).Assembly);
 
 		GameObject cameraObject = new GameObject("Main Camera");
 		cameraObject.tag = "MainCamera";
@@ -80,16 +80,21 @@ public static class BusItScene
 		return skin;
 	}
 
-	// a new process starts with the statics' initial values
-	static void ResetStatics(Assembly assembly)
+	// a new process starts with the statics' initial values, as they were before the first start
+	static List<KeyValuePair<FieldInfo, object>> initialStatics;
+
+	static void ResetStatics(params Assembly[] assemblies)
 	{
-		foreach (Type type in assembly.GetTypes()) {
-			if (type.IsGenericTypeDefinition) continue;
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!field.IsLiteral && !field.IsInitOnly)
-					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-			if (type.TypeInitializer != null)
-				type.TypeInitializer.Invoke(null, null);
+		if (initialStatics == null) {
+			initialStatics = new List<KeyValuePair<FieldInfo, object>>();
+			foreach (Assembly assembly in assemblies)
+				foreach (Type type in assembly.GetTypes())
+					if (!type.IsGenericTypeDefinition)
+						foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+							if (!field.IsLiteral && !field.IsInitOnly)
+								initialStatics.Add(new KeyValuePair<FieldInfo, object>(field, field.GetValue(null)));
 		}
+		foreach (KeyValuePair<FieldInfo, object> initial in initialStatics)
+			initial.Key.SetValue(null, initial.Value);
 	}
 }

@@ -86,6 +86,7 @@ public class App : IDisposable
 		Host.SetScreen(720, 1280, 320);
 		Host.SetInternet(true);
 		Host.GPSOff();
+		Caching.CleanCache();
 		if (standardData) {
 			Serve(Startup, StandardStartup);
 			Serve(Bundles + "metro-nb.unity3d", NBBundle);
