@@ -668,8 +668,6 @@ public class Agency : GUIObject
             if (dictionary1["data"] == null)
                 return;
             System.Collections.IDictionary dictionary2 = (System.Collections.IDictionary) dictionary1["data"];
-            if (dictionary2[(object) this.agencyTag] == null)
-                return;
             int num = 0;
             System.Collections.IList list = (System.Collections.IList) dictionary2[(object) this.agencyTag];
             if (list != null)
@@ -766,7 +764,10 @@ public class Agency : GUIObject
                 }
             }
             else
+            {
                 this.hasBuses = false;
+                this.buses.Clear();
+            }
             if (Agency.onNewBuses == null)
                 return;
             Agency.onNewBuses(false);
@@ -878,7 +879,10 @@ public class Agency : GUIObject
             }
         }
         else
+        {
             this.hasBuses = false;
+            this.buses.Clear();
+        }
         if (Agency.onNewBuses == null)
             return;
         Agency.onNewBuses(false);
