@@ -262,6 +262,7 @@ public class AgencyManager : MonoBehaviour
 				}
 				
 				foreach(Route route in agency.routes) {
+					if(!route.hasBuses) allRoutesOpen = false;
 					if(route.hasBuses && !route.isRunning) {
 						didChange = true;
 						route.OpenRoute();
