@@ -689,7 +689,7 @@ public class Agency : GUIObject
                     {
                         System.Collections.IDictionary dictionary4 = (System.Collections.IDictionary) dictionary3["location"];
                         GPSCoordinates coordinates = new GPSCoordinates(double.Parse(dictionary4["lat"].ToString()), double.Parse(dictionary4["lng"].ToString()));
-                        position = GPSConverter.ConvertGPStoUCS(coordinates, this.gpsCenter);
+                        position = GPSConverter.ConvertGPStoUCS(coordinates, GPSManager.instance.gpsCenter);
                     }
                     if (this.busDictionary.ContainsKey(index1))
                     {
