@@ -671,8 +671,6 @@ public class Agency : GUIObject
             if (dictionary1["data"] == null)
                 return;
             System.Collections.IDictionary dictionary2 = (System.Collections.IDictionary) dictionary1["data"];
-            if (dictionary2[(object) this.agencyTag] == null)
-                return;
             int num = 0;
             System.Collections.IList list = (System.Collections.IList) dictionary2[(object) this.agencyTag];
             if (list != null)
@@ -694,7 +692,7 @@ public class Agency : GUIObject
                     {
                         System.Collections.IDictionary dictionary4 = (System.Collections.IDictionary) dictionary3["location"];
                         GPSCoordinates coordinates = new GPSCoordinates(double.Parse(dictionary4["lat"].ToString()), double.Parse(dictionary4["lng"].ToString()));
-                        position = GPSConverter.ConvertGPStoUCS(coordinates, this.gpsCenter);
+                        position = GPSConverter.ConvertGPStoUCS(coordinates, GPSManager.instance.gpsCenter);
                     }
                     if (this.busDictionary.ContainsKey(index1))
                     {
@@ -769,7 +767,10 @@ public class Agency : GUIObject
                 }
             }
             else
+            {
                 this.hasBuses = false;
+                this.buses.Clear();
+            }
             if (Agency.onNewBuses == null)
                 return;
             Agency.onNewBuses(false);
@@ -881,7 +882,10 @@ public class Agency : GUIObject
             }
         }
         else
+        {
             this.hasBuses = false;
+            this.buses.Clear();
+        }
         if (Agency.onNewBuses == null)
             return;
         Agency.onNewBuses(false);
