@@ -66,7 +66,6 @@ namespace Prime31
 		public static event Action billingSupportedEvent;
 		public static event Action<string> billingNotSupportedEvent;
 		public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
-		public static event Action<string> queryInventoryFailedEvent;
 		public static event Action<GooglePurchase> purchaseSucceededEvent;
 		public static event Action<string, int> purchaseFailedEvent;
 #pragma warning restore 0067

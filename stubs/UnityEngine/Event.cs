@@ -30,8 +30,6 @@ namespace UnityEngine
             set => screenMousePosition = value + IMGUIHost.CurrentOffset;
         }
 
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
 
         /// <summary>Marks the event used: its type becomes Used. Ignored for Layout and Repaint, as Unity.</summary>
         public void Use()

@@ -444,9 +444,5 @@ namespace UnityEngine
 	{
 		public static float time { get { return (float)Host.time; } }
 		public static float deltaTime { get { return Host.FrameStep; } }
-		public static float unscaledDeltaTime { get { return Host.FrameStep; } }
-		public static float realtimeSinceStartup { get { return (float)Host.time; } }
-		public static float timeSinceLevelLoad { get { return (float)Host.time; } }
-		public static int frameCount { get { return Host.frame; } }
 	}
 }

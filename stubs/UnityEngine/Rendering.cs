@@ -46,7 +46,6 @@ namespace UnityEngine
 			get { return new Rect((float)(vx * Screen.width), (float)(vy * Screen.height), (float)(vw * Screen.width), (float)(vh * Screen.height)); }
 			set { vx = (double)value.x / Screen.width; vy = (double)value.y / Screen.height; vw = (double)value.width / Screen.width; vh = (double)value.height / Screen.height; }
 		}
-		public int pixelWidth { get { return (int)Math.Round(pixelRect.width); } }
 		public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
 		public float aspect
 		{
@@ -245,7 +244,6 @@ namespace UnityEngine
 		bool owned;
 
 		public bool enabled { get; set; } = true;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Material sharedMaterial { get { return shared; } set { shared = value; owned = false; } }
 		/// <summary>The renderer's own copy of its material, made on first access after each assignment, as Unity hands it out.</summary>
 		public Material material
@@ -310,8 +308,6 @@ namespace UnityEngine
 		public int renderQueue { get; set; } = 2000;
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		public bool HasProperty(string propertyName)
 		{
@@ -397,50 +393,5 @@ namespace UnityEngine
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-		public bool Resize(int width, int height)
-		{
-			base.width = width;
-			base.height = height;
-			pixels = new Color[width * height];
-			return true;
-		}
-
-		/// <summary>Takes the size of a PNG or JPEG image; the pixels are not decoded (they become white).</summary>
-		public bool LoadImage(byte[] data)
-		{
-			if (!ImageSize(data, out int w, out int h)) return false;
-			Resize(w, h);
-			for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color(1, 1, 1, 1);
-			return true;
-		}
-
-		static bool ImageSize(byte[] d, out int w, out int h)
-		{
-			w = h = 0;
-			if (d == null) return false;
-			if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-			{
-				w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
-				h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
-				return w > 0 && h > 0;
-			}
-			if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
-			{
-				int i = 2;
-				while (i + 9 < d.Length && d[i] == 0xFF)
-				{
-					int marker = d[i + 1], length = (d[i + 2] << 8) | d[i + 3];
-					if (marker >= 0xC0 && marker <= 0xC3)
-					{
-						h = (d[i + 5] << 8) | d[i + 6];
-						w = (d[i + 7] << 8) | d[i + 8];
-						return w > 0 && h > 0;
-					}
-					i += 2 + length;
-				}
-			}
-			return false;
-		}
 	}
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 		byte[] data = new byte[0];
 		AssetBundle bundle;
 		bool bundleTried;
-		Texture2D tex;
 
 		public WWW(string url)
 		{
@@ -88,7 +87,6 @@ namespace UnityEngine
 		/// frame it was created: it is done from the next frame on (deterministic, one frame of latency).</summary>
 		public bool isDone { get { return Host.frame != createdFrame; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public int bytesDownloaded { get { return data.Length; } }
 		public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
 
 		/// <summary>The bundle in the downloaded bytes (the stand-in's JSON bundle), or null with an error logged.</summary>
@@ -103,15 +101,6 @@ namespace UnityEngine
 					if (bundle == null) Debug.LogError("The AssetBundle '" + url + "' can't be loaded because it was not built with the right version or build target.");
 				}
 				return bundle;
-			}
-		}
-
-		public Texture2D texture
-		{
-			get
-			{
-				if (tex == null) { tex = new Texture2D(8, 8); if (!tex.LoadImage(data)) tex = new Texture2D(8, 8); }
-				return tex;
 			}
 		}
 
@@ -157,7 +146,6 @@ namespace UnityEngine
 	{
 		internal static readonly Dictionary<string, byte[]> cache = new Dictionary<string, byte[]>();
 		public static bool CleanCache() { cache.Clear(); return true; }
-		public static bool IsVersionCached(string url, int version) { return cache.ContainsKey(url + "#" + version); }
 	}
 
 	/// <summary>The stand-in's bundle: JSON { "asset name": { fields } }. mainAsset is null, as in Unity 5.</summary>
@@ -168,12 +156,6 @@ namespace UnityEngine
 		readonly List<Object> loaded = new List<Object>();
 
 		public Object mainAsset { get { return null; } }
-
-		public static AssetBundle LoadFromMemory(byte[] binary) { return FromBytes(binary, "memory"); }
-		public static AssetBundle LoadFromFile(string path)
-		{
-			return System.IO.File.Exists(path) ? FromBytes(System.IO.File.ReadAllBytes(path), path) : null;
-		}
 
 		internal static AssetBundle FromBytes(byte[] data, string source)
 		{
