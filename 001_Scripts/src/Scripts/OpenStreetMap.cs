@@ -22,6 +22,6 @@ public static class OpenStreetMap
 	/// </summary>
 	public static int HeightToZoom(float height, GPSCoordinates center, int screenHeight) {
 		double metersPerPixel = height * 2.0 / screenHeight;
-		return (int)Math.Round(Math.Log(156543.034 * Math.Cos(center.latitude * Math.PI / 180.0) / metersPerPixel, 2));
+		return (int)Math.Round(Math.Log(MetersPerPixel(0, center) / metersPerPixel, 2));
 	}
 }
