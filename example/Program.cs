@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class Program
 {
-	const string help = "commands: wait S | click TEXT | clickat X Y | type TEXT | tap X Y [N] | drag X1 Y1 X2 Y2 | pinch X Y D1 D2 | gps LAT LON ACC | gps off | key escape | pause | resume | screen | quit";
+	const string help = "commands: wait S | click TEXT | clickat X Y | type TEXT | tap X Y [N] | drag X1 Y1 X2 Y2 | pinch X Y D1 D2 | gps LAT LON ACC | gps off | internet off | internet on | key escape | pause | resume | screen | quit";
 
 	public static int Main(string[] args)
 	{
@@ -45,6 +45,7 @@ public static class Program
 					if (w[1] == "off") Host.GPSOff();
 					else Host.SetGPS(Double(w[1]), Double(w[2]), Float(w[3]));
 					break;
+				case "internet": Host.SetInternet(w[1] == "on"); break;
 				case "key": Host.PressEscape(); break;
 				case "pause": Host.Pause(); break;
 				case "resume": Host.Resume(); break;
