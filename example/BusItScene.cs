@@ -15,12 +15,13 @@ public static class BusItScene
 
 	static WebServer web;
 
-	/// <summary>Serves the remote hosts from this folder, through the HTTP proxy setting.</summary>
+	/// <summary>Serves the remote hosts from this folder, through the HTTP proxy setting; the device trusts its https root.</summary>
 	public static WebServer StartWeb(string dir)
 	{
 		if (web != null) web.Dispose();
 		web = new WebServer(dir);
 		HttpClient.DefaultProxy = new WebProxy(web.ProxyUrl);
+		Host.TrustedRoot = web.RootCertificate;
 		return web;
 	}
 

@@ -34,6 +34,8 @@ namespace UnityEngine
 		public static int ScreenHeight { get; private set; } = 1280;
 		public static float ScreenDpi { get; private set; } = 320;
 		public static bool InternetReachable { get; private set; } = true;
+		/// <summary>A root certificate the device trusts beside the system's (the web stand-in's), for https.</summary>
+		public static System.Security.Cryptography.X509Certificates.X509Certificate2 TrustedRoot;
 		public static string PersistentDataPath { get; private set; } = Path.Combine(Path.GetTempPath(), "unity-standin-data");
 
 		internal static double time;

@@ -1,6 +1,6 @@
 // Stand-in of Unity's engine API (namespace UnityEngine) so the app's scripts run under .NET; not Unity.
 // WWW (a real HTTP GET through System.Net.Http and the default proxy, made in the constructor and
-// reported done from the next frame),
+// reported done from the next frame; https trusts the system's roots and Host.TrustedRoot),
 // Caching, and AssetBundle: here a bundle file is JSON { "<asset name>": { <fields> } } and LoadAsset
 // fills a new object the way Unity's serializer does.
 using System;
@@ -9,8 +9,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -41,10 +43,24 @@ namespace UnityEngine
 				IWebProxy proxy = HttpClient.DefaultProxy;
 				if (client == null || !ReferenceEquals(proxy, clientProxy))
 				{
-					client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+					client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = Trusted }) { Timeout = TimeSpan.FromSeconds(30) };
 					clientProxy = proxy;
 				}
 				return client;
+			}
+		}
+
+		/// <summary>A valid certificate for the host, from the system's roots or Host.TrustedRoot.</summary>
+		static bool Trusted(HttpRequestMessage request, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
+		{
+			if (errors == SslPolicyErrors.None) return true;
+			if (errors != SslPolicyErrors.RemoteCertificateChainErrors || Host.TrustedRoot == null) return false;
+			using (X509Chain own = new X509Chain())
+			{
+				own.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+				own.ChainPolicy.CustomTrustStore.Add(Host.TrustedRoot);
+				own.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+				return own.Build(certificate);
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -75,6 +76,7 @@ public class App : IDisposable
 	public static readonly string NBVehiclesXml = Body(Vehicle("5501", "1", "1_out", NB.latitude, NB.longitude + 0.005) + Vehicle("5502", "2", "2_north", NB.latitude + 0.004, NB.longitude, 0));
 
 	public readonly string Web, Data;
+	public WebServer Server;
 
 	public App(bool standardData = true) {
 		string root = Path.Combine(Path.GetTempPath(), "busit-test-" + Guid.NewGuid().ToString("N"));
@@ -106,10 +108,17 @@ public class App : IDisposable
 
 	/// <summary>Starts the app, or starts it again with what it saved: a restart.</summary>
 	public App Start(float seconds = 2) {
-		BusItScene.StartWeb(Web);
+		Server = BusItScene.StartWeb(Web);
 		BusItScene.Play(Data);
 		Host.Run(seconds);
 		return this;
+	}
+
+	/// <summary>Runs the action with the device's locale set to one that writes decimals with a comma.</summary>
+	public static void CommaLocale(Action action) {
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+		try { action(); } finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	public void Click(string textOrImage, float seconds = 1) {

@@ -110,7 +110,8 @@ public class AppJobsTests
 	public void AdsFollowTheAdsApiWarnBeforeTheInterstitialAndKeepTheirSettings()
 	{
 		using (App app = new App()) {
-			app.Serve(App.Ads, "{\"adMan\":[{\"loadBannerOnStartUp\":1,\"refreshBannerPeriodically\":1,\"cycleThroughBannerNetworks\":1,\"bannerPeriodicFrequency\":30,\"loadInterstitialOnStartUp\":0,\"loadInterstitialPeriodically\":1,\"cycleThroughInterstitialNetworks\":1,\"interstitialPeriodicFrequency\":20,\"loadVideoOnStartUp\":0,\"loadVideoPeriodically\":0,\"cycleThroughVideoNetworks\":0,\"videoPeriodicFrequency\":300,\"daysBeforeAds\":1}],"
+			string ads;
+			app.Serve(App.Ads, ads = "{\"adMan\":[{\"loadBannerOnStartUp\":1,\"refreshBannerPeriodically\":1,\"cycleThroughBannerNetworks\":1,\"bannerPeriodicFrequency\":30,\"loadInterstitialOnStartUp\":0,\"loadInterstitialPeriodically\":1,\"cycleThroughInterstitialNetworks\":1,\"interstitialPeriodicFrequency\":20,\"loadVideoOnStartUp\":0,\"loadVideoPeriodically\":0,\"cycleThroughVideoNetworks\":0,\"videoPeriodicFrequency\":300,\"daysBeforeAds\":1}],"
 				+ "\"adNetworks\":[{\"name\":\"iAd\",\"bannerPriority\":0,\"interstitialPriority\":0,\"videoPriority\":-1}]}");
 			app.Start(1);
 			Assert.True(App.Logged("[AdMan] RequestBanner. Attempt: 1") && App.Logged("[iAd] RequestingBanner"));
@@ -129,6 +130,13 @@ public class AppJobsTests
 			Host.Run(10);
 			Assert.True(App.Shows("Stop all Ads for just $0.99!"));
 			Assert.Empty(Host.Errors);
+
+			// a video due 5 s before the interstitial takes the warning; the interstitial warns once the video's turn is over
+			app.Serve(App.Ads, ads.Replace("\"loadVideoPeriodically\":0", "\"loadVideoPeriodically\":1").Replace("300", "15"));
+			app.Start(14);
+			Assert.Empty(Host.Errors);
+			Host.Run(2);
+			Assert.True(App.Shows("Fullscreen Ad will begin in 4 seconds"));
 		}
 	}
 

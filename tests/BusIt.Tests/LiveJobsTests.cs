@@ -73,12 +73,14 @@ public class LiveJobsTests
 			Assert.Equal("71@400,0 72@0,300", Buses(a));
 
 			app.Serve(path, Feed(agency, "71:" + r + ":800,0"));
-			Host.Run(12); // to just before the next poll
-			float x = a.buses[0].position.x;
-			for (int i = 0; i < 300 && a.buses[0].position.x == x; i++)
-				Host.Step();
-			Assert.InRange(a.buses[0].position.x, x + 0.5f, 799); // on its way
-			Host.Run(2);
+			App.CommaLocale(() => { // the feed's decimals keep their dots
+				Host.Run(12); // to just before the next poll
+				float x = a.buses[0].position.x;
+				for (int i = 0; i < 300 && a.buses[0].position.x == x; i++)
+					Host.Step();
+				Assert.InRange(a.buses[0].position.x, x + 0.5f, 799); // on its way
+				Host.Run(2);
+			});
 			Assert.Equal("71@800,0", Buses(a));
 
 			Poll(app, path, Feed(agency));
@@ -163,9 +165,9 @@ public class LiveJobsTests
 			Assert.True(App.Logged("Launch message Sent to BELTAZO"));
 			Host.SetGPS(37.75, -122.4375, 10);
 			app.Click("nb_locationIconOff", 3);
-			a.SendLocation(); // the app never calls it
-			Host.Run(1);
+			App.CommaLocale(() => { a.SendLocation(); Host.Run(1); }); // the app never calls it; the query keeps dots
 			Assert.True(App.Logged("Location message Sent to BELTAZO"));
+			Assert.Contains(app.Server.Requests, u => u.StartsWith("https://" + report + "location.php?")); // encrypted
 			Assert.Empty(Host.Errors);
 		}
 	}

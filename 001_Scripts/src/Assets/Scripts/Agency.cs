@@ -799,8 +799,8 @@ public class Agency : GUIObject
                 XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
                 Bus bus1 = new Bus();
                 string namedAttribute1 = VALVAVO.GetNamedAttribute(xmlNode, "id");
-                double double1 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"));
-                double double2 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lon"));
+                double double1 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"), System.Globalization.CultureInfo.InvariantCulture);
+                double double2 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lon"), System.Globalization.CultureInfo.InvariantCulture);
                 Vector2 position = GPSConverter.ConvertGPStoUCS(new GPSCoordinates(double1, double2), GPSManager.instance.gpsCenter);
                 int num1 = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "heading"));
                 if (this.busDictionary.ContainsKey(namedAttribute1))
@@ -826,7 +826,7 @@ public class Agency : GUIObject
                 bus1.timeOfReport = UnityEngine.Time.time;
                 string namedAttribute2 = VALVAVO.GetNamedAttribute(xmlNode, "speedKmHr");
                 if (!string.IsNullOrEmpty(namedAttribute2))
-                    bus1.speed = 0.2777778f * float.Parse(namedAttribute2);
+                    bus1.speed = 0.2777778f * float.Parse(namedAttribute2, System.Globalization.CultureInfo.InvariantCulture);
                 bus1.dirTag = VALVAVO.GetNamedAttribute(xmlNode, "dirTag");
                 bus1.routeTag = VALVAVO.GetNamedAttribute(xmlNode, "routeTag");
                 if (this.routeDictionary.ContainsKey(bus1.routeTag))
@@ -1015,7 +1015,7 @@ public class Agency : GUIObject
 
     public void SendLocation()
     {
-        string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_location.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag + "&lat=" + GPSManager.instance.gpsLocation.latitude + "&lon=" + GPSManager.instance.gpsLocation.longitude + "&showLocation=" + (GameManager.showLocation ? 1 : 0).ToString();
+        string url = "https://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_location.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag + "&lat=" + GPSManager.instance.gpsLocation.latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&lon=" + GPSManager.instance.gpsLocation.longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&showLocation=" + (GameManager.showLocation ? 1 : 0).ToString();
         WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.SendLocationSuccess), new WebManager.FailureDelegate(this.SendLocationFailure), (WebManager.ProgressDelegate) null);
     }
 

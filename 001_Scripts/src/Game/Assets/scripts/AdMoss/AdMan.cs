@@ -158,8 +158,9 @@ public class AdMan : MonoBehaviour
 					}
 				}
 
-				warningMessage.text = "Fullscreen Ad will begin in " + (int)(interstitialPeriodicFrequency - interstitialTimeCounter) +
-					                              " seconds";
+				if(warningMessage != null) // a pending video may have taken the warning before one was shown
+					warningMessage.text = "Fullscreen Ad will begin in " + (int)(interstitialPeriodicFrequency - interstitialTimeCounter) +
+						                              " seconds";
 			}
 
 			if(videoTimeCounter >= videoPeriodicFrequency - 10 && videoTimeCounter < videoPeriodicFrequency && GameManager.daysUsed > daysBeforeAds && !warnedPendingAd)
