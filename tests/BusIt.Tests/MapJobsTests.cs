@@ -158,12 +158,25 @@ public class MapJobsTests
 		Assert.Equal(new[] { 0, 0, 1, 2, 3, 4, 5, 6, 7, 7 }, mesh.GetIndices(0));
 		line.SetRange(1, 2); // the segment from point 1 to point 2
 		Assert.Equal(new[] { 2, 2, 3, 4, 5, 5 }, mesh.GetIndices(0));
+		line.uvScale = 2; // u is 1 + the length so far / uvScale
+		Assert.Equal(new[] { 1f, 1f, 6f, 6f, 11f, 11f, 16f, 16f }, mesh.uv.Select(u => u.x));
+		line.SetPoints(Points("0,5 10,5 20,5 30,5")); // two vertices a point, moved in place
+		Near(new Vector3(30, 5, 0), mesh.vertices[7], 0);
 		line.color = Color.blue;
 		Assert.Equal(Color.blue, line.material.color);
 		line.Rebuild(new[] { Points("0,0 10,0"), Points("0,5 10,5 20,5") });
 		Assert.Equal(10, mesh.vertexCount);
 		line.Destroy();
 		Assert.Null(GameObject.Find("line"));
+
+		LineWork welded = new LineWork("welded", Points("0,0 10,0 10,10"), Color.white, material, 2, 0); // 4 vertices, 6 at the corner, 4
+		mesh = welded.gameObject.GetComponent<MeshFilter>().sharedMesh;
+		welded.SetVertexColors(new[] { Color.red, Color.green, Color.blue });
+		Assert.Equal(new[] { Color.green, Color.blue }, mesh.colors.Skip(9).Take(2));
+		welded.SetLinePoints(Points("0,5 10,5 10,15"));
+		Near(new Vector3(10, 5, 0), mesh.vertices[9], 0);
+		Near(new Vector3(10, 15, 0), mesh.vertices[13], 0);
+		welded.Destroy();
 		Assert.Empty(Host.Errors);
 	}
 }

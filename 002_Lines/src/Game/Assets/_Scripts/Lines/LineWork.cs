@@ -194,13 +194,14 @@ public class LineWork
         set{
             if(s_gameObject != null && s_uvScale != value)
             {				
+                float lastScale             = s_uvScale;
                 s_uvScale                   = value;
-			    Vector2 last = s_uvStuff[0];
 			    for(int i = 0; i < s_uvStuff.Length; i ++)
-			    {	
-					s_uvStuff[i].x = -Vector2.Distance(s_uvStuff[i], last) / s_uvScale;
-					last = s_uvStuff[i];
+			    {	// a line's u is 1 + its length so far / uvScale (0 at welded joins, 0 or 1 on points)
+					if(s_uvStuff[i].x >= 1f)
+						s_uvStuff[i].x = 1f + (s_uvStuff[i].x - 1f) * lastScale / s_uvScale;
 			    }           
+			    s_mesh.uv = s_uvStuff;
             }
         }
     }
@@ -826,21 +827,9 @@ public class LineWork
                                                   points[p];
 					                  
 
-                    if(BreakLine(p0, p1, p2, s_breakAngle))
-                    {
-                       
+                    for(int n = VertexCount(p0, p1, p2); n > 0; n--)
 					    s_vertices[v++] = points[ptIdx];
-						s_vertices[v++] = points[ptIdx];
-						s_vertices[v++] = points[ptIdx];
-						s_vertices[v++] = points[ptIdx];
-						
-						ptIdx++;
-                    }else{
-						s_vertices[v++] = points[ptIdx];
-						s_vertices[v++] = points[ptIdx];
-						
-						ptIdx++;					
-                    }
+					ptIdx++;
 					
 					p0 = p1;
                 }		
@@ -891,19 +880,9 @@ public class LineWork
                     p2	= points.Length > 1 && p < points.Length - 1 ? points[p + 1] :
                           points.Length > 1 && points[p] == points[0]   ? points[1] :
 					                                                      points[p];
-                    if(s_breakAngle == 0 || BreakLine(p0, p1, p2, s_breakAngle))
-                    {                       
+                    for(int n = VertexCount(p0, p1, p2); n > 0; n--)
 					    s_colors[v++] = colors[ptIdx];
-					    s_colors[v++] = colors[ptIdx];
-					    s_colors[v++] = colors[ptIdx];
-					    s_colors[v++] = colors[ptIdx];
-						
-						ptIdx++;
-                    }else{						
-					    s_colors[v++] = colors[ptIdx];
-					    s_colors[v++] = colors[ptIdx];										
-						ptIdx++;
-                    }
+					ptIdx++;
 					
 					p0 = p1;
                 }		
@@ -1050,7 +1029,9 @@ public class LineWork
 	
 	public void SetPoints(Vector2[] points)
 	{				
-		if(s_isSetup && points.Length == s_pointCount)
+		if(s_isSetup && points.Length == s_pointCount && s_type != LineType.Points)
+			SetLinePoints(points);
+		else if(s_isSetup && points.Length == s_pointCount)
         {			
 		    pointParts = new Vector2[][] {points};		
 		    int vertIdx = 0;
@@ -1083,6 +1064,24 @@ public class LineWork
 		s_gameObject    = null;
 		s_mesh          = null;
 		s_material      = null;
+	}
+	
+	/// <summary>
+	/// Number of vertices the built mesh holds at point p1
+	/// </summary>
+	private int VertexCount(Vector2 p0, Vector2 p1, Vector2 p2)
+	{
+		switch(s_type)
+		{
+			case LineType.SimpleLines:
+				return BreakLine(p0, p1, p2, s_breakAngle) ? 4 : 2;
+			case LineType.WeldedLines:
+				return BreakLine(p0, p1, p2, s_breakAngle) ? 6 : 4;
+			case LineType.RoundedLines:
+				return !BreakLine(p0, p1, p2, 135f) && BreakLine(p0, p1, p2, s_breakAngle) ? 6 : 4;
+			default:
+				return 4;
+		}
 	}
 	
     /************************************************/
