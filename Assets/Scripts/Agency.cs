@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 
 [Serializable]
@@ -91,7 +92,7 @@ public class Agency : GUIObject
     {
         get
         {
-            return string.IsNullOrEmpty(this.shortTitle) || (int)this.name.Length < 30 ? this.name : this.shortTitle;
+            return string.IsNullOrEmpty(this.shortTitle) || this.name.Length < 30 ? this.name : this.shortTitle;
         }
     }
 
@@ -449,11 +450,11 @@ public class Agency : GUIObject
             }
         }
         if (routeHashSet.Count > 0)
-            this.selectedRoutes = System.Linq.Enumerable.ToList<Route>((System.Collections.Generic.IEnumerable<Route>) routeHashSet);
+            this.selectedRoutes = routeHashSet.ToList();
         if (serviceHashSet.Count > 0)
         {
-            this.selectedServices = System.Linq.Enumerable.ToList<Service>((System.Collections.Generic.IEnumerable<Service>) serviceHashSet);
-            this.selectedServices = System.Linq.Enumerable.ToList<Service>(System.Linq.Enumerable.OrderBy<Service, string>((System.Collections.Generic.IEnumerable<Service>) this.selectedServices, (Func<Service, string>) (s => s.stopId)));
+            this.selectedServices = serviceHashSet.ToList();
+            this.selectedServices = this.selectedServices.OrderBy(s => s.stopId).ToList();
         }
         return flag1;
     }
@@ -467,10 +468,10 @@ public class Agency : GUIObject
             if (useAssetBundle)
             {
                 this.downloading = true;
-                Debug.Log((object) ("Loading AssetBundle version: " + this.version.ToString()));
+                Debug.Log("Loading AssetBundle version: " + this.version.ToString());
                 string url = "http://busit-data.example/busit_abs/" + GameManager.instance.version.ToString() + "/Android/" + this.agencyTag + ".unity3d";
-                Debug.Log((object) ("Downloading: " + url + " version: " + (GameManager.instance.version + this.version).ToString()));
-                WebManager.instance.DownloadAssetBundle(url, GameManager.instance.version + this.version, new WebManager.SuccessDelegate<AssetBundle>(this.LoadAgencySuccess), new WebManager.FailureDelegate(this.LoadAgencyFailure), new WebManager.ProgressDelegate(this.LoadAgencyProgress));
+                Debug.Log("Downloading: " + url + " version: " + (GameManager.instance.version + this.version).ToString());
+                WebManager.instance.DownloadAssetBundle(url, GameManager.instance.version + this.version, this.LoadAgencySuccess, this.LoadAgencyFailure, this.LoadAgencyProgress);
             }
             else
             {
@@ -485,21 +486,21 @@ public class Agency : GUIObject
     {
         this.loadingProgress = 1f;
         GUIManager.instance.showLoading = true;
-        yield return (object) null;
+        yield return null;
         AgencyConfig resource = (AgencyConfig) Resources.Load("AgencyConfigs/" + this.agencyTag);
-        if ((UnityEngine.Object) resource != (UnityEngine.Object) null)
+        if (resource != null)
             this.LoadAgencySuccess(resource);
         else
-            Debug.Log((object) ("Load AgencyConfig Failed"));
+            Debug.Log("Load AgencyConfig Failed");
     }
 
     private void LoadAgencySuccess(AssetBundle bundle)
     {
         this.loadingProgress = 1f;
-        Debug.Log((object)("LoadAgencySuccess: " + (bundle.mainAsset is AgencyConfig).ToString()));
+        Debug.Log("LoadAgencySuccess: " + (bundle.mainAsset is AgencyConfig).ToString());
         string[] allAssetNames = bundle.GetAllAssetNames();
         AgencyConfig agencyConfig = bundle.LoadAsset<AgencyConfig>(allAssetNames[0]);
-        if ((UnityEngine.Object) agencyConfig != (UnityEngine.Object) null)
+        if (agencyConfig != null)
             this.LoadAgencySuccess(agencyConfig);
         else
             this.LoadAgencyFailure("Asset Bundle did not contain an AgencyConfig");
@@ -513,12 +514,12 @@ public class Agency : GUIObject
         this.routes = config.routes;
         this.stops = config.stops;
         this.InitializeAgency();
-        config = (AgencyConfig) null;
+        config = null;
     }
 
     private void LoadAgencyFailure(string error)
     {
-        Debug.Log((object) ("Loading Agency failed: " + error));
+        Debug.Log("Loading Agency failed: " + error);
         GUIManager.instance.showLoading = false;
         GUIManager.instance.ShowMessage("Unable to load " + this.name, 3f);
         AgencyManager.instance.UnloadAgency(this);
@@ -532,12 +533,12 @@ public class Agency : GUIObject
 
     public void MoveAgency()
     {
-        Debug.Log((object) ("Moving Agency: " + this.name));
+        Debug.Log("Moving Agency: " + this.name);
         GPSCoordinates gpsCenter = GPSManager.instance.gpsCenter;
         this.ucsCenter = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
         this.ucsMin = GPSConverter.ConvertGPStoUCS(this.gpsMin, gpsCenter);
         this.ucsMax = GPSConverter.ConvertGPStoUCS(this.gpsMax, gpsCenter);
-        this.ucsBounds = new Bounds((Vector3) this.ucsCenter, (Vector3) (this.ucsMax - this.ucsMin));
+        this.ucsBounds = new Bounds(this.ucsCenter, this.ucsMax - this.ucsMin);
         Vector2 vector2 = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
         Vector2 zero = vector2 != this.ucsOffset ? vector2 - this.ucsOffset : Vector2.zero;
         this.ucsOffset = vector2;
@@ -545,11 +546,11 @@ public class Agency : GUIObject
             stop.position = stop.position + zero;
         foreach (Route route in this.routes)
         {
-            route.routeLines.position = (Vector3) this.ucsOffset;
+            route.routeLines.position = this.ucsOffset;
             route.ucsMin = GPSConverter.ConvertGPStoUCS(route.gpsMin, gpsCenter);
             route.ucsMax = GPSConverter.ConvertGPStoUCS(route.gpsMax, gpsCenter);
             route.ucsCenter = (route.ucsMin + route.ucsMax) / 2f;
-            route.ucsBounds = new Bounds((Vector3) route.ucsCenter, (Vector3) (route.ucsMax - route.ucsMin));
+            route.ucsBounds = new Bounds(route.ucsCenter, route.ucsMax - route.ucsMin);
         }
         foreach (Bus bus in this.buses)
             bus.position = bus.position + zero;
@@ -563,7 +564,7 @@ public class Agency : GUIObject
         this.busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
         this.stopDictionary = new System.Collections.Generic.Dictionary<string, Stop>();
         this.routeDictionary = new System.Collections.Generic.Dictionary<string, Route>();
-        if ((UnityEngine.Object) this.agencyGameObject == (UnityEngine.Object) null)
+        if (this.agencyGameObject == null)
             this.agencyGameObject = new GameObject(this.agencyTag);
         foreach (Stop stop in this.stops)
         {
@@ -593,7 +594,7 @@ public class Agency : GUIObject
                             {
                                 Stop stop = this.stopDictionary[current2.stopId];
                                 current2.stop = stop;
-                                if (!System.Linq.Enumerable.Contains<Service>((System.Collections.Generic.IEnumerable<Service>) stop.services, current2))
+                                if (!stop.services.Contains(current2))
                                     stop.AddService(current2);
                             }
                         }
@@ -621,7 +622,7 @@ public class Agency : GUIObject
         AgencyManager.instance.getBusLocations = true;
         VectorManager.instance.queRecalcAll = true;
         this.SendAgencyState();
-        Debug.Log((object) ("Agency Loaded: " + this.name));
+        Debug.Log("Agency Loaded: " + this.name);
         this.isSetup = true;
     }
 
@@ -646,11 +647,11 @@ public class Agency : GUIObject
         {
             case Agency.Type.transloc:
                 string url1 = "http://busit-data.example/busit_api/transloc/get_tl_vehicles.php?agencies=" + WWW.EscapeURL(this.agencyTag);
-                WebManager.instance.DownloadText(url1, new WebManager.SuccessDelegate<string>(this.GetBusesSuccess_TL), new WebManager.FailureDelegate(this.GetBusesFailure), (WebManager.ProgressDelegate) null);
+                WebManager.instance.DownloadText(url1, this.GetBusesSuccess_TL, this.GetBusesFailure, null);
                 break;
             case Agency.Type.nextbus:
                 string url2 = "http://webservices.nextbus.com/service/publicXMLFeed?command=vehicleLocations&a=" + str1 + "&t=0";
-                WebManager.instance.DownloadText(url2, new WebManager.SuccessDelegate<string>(this.GetBusesSuccess_NB), new WebManager.FailureDelegate(this.GetBusesFailure), (WebManager.ProgressDelegate) null);
+                WebManager.instance.DownloadText(url2, this.GetBusesSuccess_NB, this.GetBusesFailure, null);
                 break;
         }
     }
@@ -660,7 +661,7 @@ public class Agency : GUIObject
         try
         {
             this.retryGetBuses = true;
-            if ((int) text.Length <= 1)
+            if (text.Length <= 1)
                 return;
             System.Collections.IDictionary dictionary1 = (System.Collections.IDictionary) MiniJSON.Json.Deserialize(text);
             if (dictionary1 == null)
@@ -672,7 +673,7 @@ public class Agency : GUIObject
                 return;
             System.Collections.IDictionary dictionary2 = (System.Collections.IDictionary) dictionary1["data"];
             int num = 0;
-            System.Collections.IList list = (System.Collections.IList) dictionary2[(object) this.agencyTag];
+            System.Collections.IList list = (System.Collections.IList) dictionary2[this.agencyTag];
             if (list != null)
             {
                 this.hasBuses = true;
@@ -725,7 +726,7 @@ public class Agency : GUIObject
                     if (this.routeDictionary.ContainsKey(bus1.routeTag))
                     {
                         bus1.route = this.routeDictionary[bus1.routeTag];
-                        bus1.direction = System.Linq.Enumerable.First<Direction>((System.Collections.Generic.IEnumerable<Direction>) bus1.route.directions);
+                        bus1.direction = bus1.route.directions.First();
                         if (bus1.route != null)
                         {
                             bus1.route.hasBuses = true;
@@ -777,14 +778,14 @@ public class Agency : GUIObject
         }
         catch (Exception ex)
         {
-            Debug.Log((object) ("Failed to parse JSON from GetBuses. Error: " + ex.Message + "\nText:\n:" + text));
+            Debug.Log("Failed to parse JSON from GetBuses. Error: " + ex.Message + "\nText:\n:" + text);
         }
     }
 
     private void GetBusesSuccess_NB(string text)
     {
         this.retryGetBuses = true;
-        if ((int) text.Length <= 1)
+        if (text.Length <= 1)
             return;
         XMLParser xmlParser = new XMLParser();
         XMLNodeList nodeList = xmlParser.Parse(text).GetNodeList("body>0>vehicle");
@@ -794,9 +795,9 @@ public class Agency : GUIObject
             this.hasBuses = true;
             foreach (Route route in this.routes)
                 route.hasBuses = false;
-            for (int index = 0; index < ((System.Collections.ArrayList) nodeList).Count; ++index)
+            for (int index = 0; index < nodeList.Count; ++index)
             {
-                XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
+                XMLNode xmlNode = (XMLNode) nodeList[index];
                 Bus bus1 = new Bus();
                 string namedAttribute1 = VALVAVO.GetNamedAttribute(xmlNode, "id");
                 double double1 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"), System.Globalization.CultureInfo.InvariantCulture);
@@ -893,7 +894,7 @@ public class Agency : GUIObject
 
     private void GetBusesFailure(string error)
     {
-        Debug.Log((object) ("Failed GetBuses: " + error));
+        Debug.Log("Failed GetBuses: " + error);
         this.buses = new System.Collections.Generic.List<Bus>();
         this.busDictionary = new System.Collections.Generic.Dictionary<string, Bus>();
         if (Agency.onNewBuses != null)
@@ -908,20 +909,20 @@ public class Agency : GUIObject
     {
         string str = this.agencyTag == "umd-cpark" || this.agencyTag == "umd-balto" ? this.agencyTag.Substring(0, 3) : this.agencyTag;
         string url = "http://webservices.nextbus.com/service/publicXMLFeed?command=messages&a=" + str;
-        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.GetAlertsSuccess), new WebManager.FailureDelegate(this.GetAlertsFailure), (WebManager.ProgressDelegate) null);
+        WebManager.instance.DownloadText(url, this.GetAlertsSuccess, this.GetAlertsFailure, null);
     }
 
     private void GetAlertsSuccess(string text)
     {
-        if ((int) text.Length <= 1)
+        if (text.Length <= 1)
             return;
         XMLNodeList nodeList = new XMLParser().Parse(text).GetNodeList("body>0>route>0>message");
         if (nodeList == null)
             return;
-        this.alerts = new Alert[((System.Collections.ArrayList) nodeList).Count];
-        for (int index = 0; index < ((System.Collections.ArrayList) nodeList).Count; ++index)
+        this.alerts = new Alert[nodeList.Count];
+        for (int index = 0; index < nodeList.Count; ++index)
         {
-            XMLNode xmlNode = (XMLNode) ((System.Collections.ArrayList) nodeList)[index];
+            XMLNode xmlNode = (XMLNode) nodeList[index];
             this.alerts[index] = new Alert();
             this.alerts[index].text = VALVAVO.GetInnerText(xmlNode, "text>0>_text");
         }
@@ -929,7 +930,7 @@ public class Agency : GUIObject
 
     private void GetAlertsFailure(string error)
     {
-        Debug.Log((object) ("Failed GetAlerts: " + error));
+        Debug.Log("Failed GetAlerts: " + error);
         this.alerts = new Alert[0];
     }
 
@@ -939,7 +940,7 @@ public class Agency : GUIObject
         {
             string str = WWW.EscapeURL(this.twitterUsername);
             string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/get_twitter.php?screen_name=" + str + "&count=10";
-            WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.GetTweetsSuccess), new WebManager.FailureDelegate(this.GetTweetsFailure), (WebManager.ProgressDelegate) null);
+            WebManager.instance.DownloadText(url, this.GetTweetsSuccess, this.GetTweetsFailure, null);
         }
         else
             this.GetTweetsFailure("No username");
@@ -970,13 +971,13 @@ public class Agency : GUIObject
         }
         catch (Exception ex)
         {
-            Debug.Log((object) ("Failed to parse JSON from Twitter Predictions. Error: " + ex.Message + "\nText:\n:" + text));
+            Debug.Log("Failed to parse JSON from Twitter Predictions. Error: " + ex.Message + "\nText:\n:" + text);
         }
     }
 
     private void GetTweetsFailure(string error)
     {
-        Debug.Log((object) ("Failed GetTweets: " + error));
+        Debug.Log("Failed GetTweets: " + error);
         this.tweets = new Tweet[0];
     }
 
@@ -999,34 +1000,34 @@ public class Agency : GUIObject
     public void SendAgencyState()
     {
         string url = "http://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_launch.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag;
-        Debug.Log((object) ("Sending Launch info to BELTAZO: " + url));
-        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.SendAgencyStateSuccess), new WebManager.FailureDelegate(this.SendAgencyStateFailure), (WebManager.ProgressDelegate) null);
+        Debug.Log("Sending Launch info to BELTAZO: " + url);
+        WebManager.instance.DownloadText(url, this.SendAgencyStateSuccess, this.SendAgencyStateFailure, null);
     }
 
     private void SendAgencyStateSuccess(string text)
     {
-        Debug.Log((object) "Launch message Sent to BELTAZO");
+        Debug.Log("Launch message Sent to BELTAZO");
     }
 
     private void SendAgencyStateFailure(string error)
     {
-        Debug.Log((object) ("Seems Launch Update didn't work" + error));
+        Debug.Log("Seems Launch Update didn't work" + error);
     }
 
     public void SendLocation()
     {
         string url = "https://busit-data.example/busit_api/" + GameManager.instance.version.ToString() + "/set_location.php?udid=" + SystemInfo.deviceUniqueIdentifier + "&agency=" + this.agencyTag + "&lat=" + GPSManager.instance.gpsLocation.latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&lon=" + GPSManager.instance.gpsLocation.longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&showLocation=" + (GameManager.showLocation ? 1 : 0).ToString();
-        WebManager.instance.DownloadText(url, new WebManager.SuccessDelegate<string>(this.SendLocationSuccess), new WebManager.FailureDelegate(this.SendLocationFailure), (WebManager.ProgressDelegate) null);
+        WebManager.instance.DownloadText(url, this.SendLocationSuccess, this.SendLocationFailure, null);
     }
 
     private void SendLocationSuccess(string text)
     {
-        Debug.Log((object) "Location message Sent to BELTAZO");
+        Debug.Log("Location message Sent to BELTAZO");
     }
 
     private void SendLocationFailure(string error)
     {
-        Debug.Log((object) ("Seems Location Update didn't work" + error));
+        Debug.Log("Seems Location Update didn't work" + error);
     }
 
     public void AskToMakeDefault(bool resetAgencies)
@@ -1034,7 +1035,7 @@ public class Agency : GUIObject
         if (this.isDefault)
             return;
         string message = "Would you like to load\n" + this.name + "\nwhen Bus it! first starts?";
-        GUIManager.instance.ShowPopup(new Popup(message, "No Thanks", "OK", (Action) null, (Action) (() =>
+        GUIManager.instance.ShowPopup(new Popup(message, "No Thanks", "OK", null, () =>
         {
             if (resetAgencies)
             {
@@ -1042,7 +1043,7 @@ public class Agency : GUIObject
                     agency.MakeDefault(false);
             }
             this.MakeDefault(true);
-        })));
+        }));
     }
 
     public void ResetUcsBounds()
@@ -1053,16 +1054,16 @@ public class Agency : GUIObject
             if (current.isRunning || GameManager.showClosed)
             {
                 if (bounds.size == Vector3.zero)
-                    bounds = new Bounds((Vector3) current.ucsCenter, Vector3.zero);
-                bounds.Encapsulate((Vector3) current.ucsMin);
-                bounds.Encapsulate((Vector3) current.ucsMax);
+                    bounds = new Bounds(current.ucsCenter, Vector3.zero);
+                bounds.Encapsulate(current.ucsMin);
+                bounds.Encapsulate(current.ucsMax);
             }
         }
         if (bounds.size != Vector3.zero)
         {
-            this.ucsCenter = (Vector2) bounds.center;
-            this.ucsMin = (Vector2) bounds.min;
-            this.ucsMax = (Vector2) bounds.max;
+            this.ucsCenter = bounds.center;
+            this.ucsMin = bounds.min;
+            this.ucsMax = bounds.max;
             this.ucsBounds = bounds;
         }
         else
@@ -1071,7 +1072,7 @@ public class Agency : GUIObject
             this.ucsCenter = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
             this.ucsMin = GPSConverter.ConvertGPStoUCS(this.gpsMin, gpsCenter);
             this.ucsMax = GPSConverter.ConvertGPStoUCS(this.gpsMax, gpsCenter);
-            this.ucsBounds = new Bounds((Vector3) this.ucsCenter, (Vector3) (this.ucsMax - this.ucsMin));
+            this.ucsBounds = new Bounds(this.ucsCenter, this.ucsMax - this.ucsMin);
         }
     }
 
