@@ -138,16 +138,8 @@ public class Agency : GUIObject
 
     public void ResetActiveServices()
     {
-        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Service current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
+        foreach (Service service in this.activeServices)
+            service.showChildren = service.isActive = false;
         this.activeServices = new System.Collections.Generic.List<Service>();
         VectorManager.instance.queRecalcAll = true;
     }
@@ -155,16 +147,8 @@ public class Agency : GUIObject
     public void ResetActiveBuses()
     {
         this.ResetActiveServices();
-        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Bus current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
+        foreach (Bus bus in this.activeBuses)
+            bus.showChildren = bus.isActive = false;
         this.activeBuses = new System.Collections.Generic.List<Bus>();
         VectorManager.instance.queRecalcAll = true;
     }
@@ -172,32 +156,16 @@ public class Agency : GUIObject
     public void ResetActiveStops()
     {
         this.ResetActiveServices();
-        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Stop current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
+        foreach (Stop stop in this.activeStops)
+            stop.showChildren = stop.isActive = false;
         this.activeStops = new System.Collections.Generic.List<Stop>();
         VectorManager.instance.queRecalcAll = true;
     }
 
     public void ResetActiveRoutes()
     {
-        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Route current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
+        foreach (Route route in this.activeRoutes)
+            route.showChildren = route.isActive = false;
         this.activeRoutes = new System.Collections.Generic.List<Route>();
         if (Agency.onNewActive == null)
             return;
@@ -207,41 +175,14 @@ public class Agency : GUIObject
     public void ResetActiveAll()
     {
         this.isSelectedMode = false;
-        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Service current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
-        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Stop current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
-        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Bus current = enumerator.Current;
-                bool flag;
-                current.showChildren = flag = false;
-                current.isActive = flag;
-            }
-        }
-        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-                enumerator.Current.isActive = false;
-        }
+        foreach (Service service in this.activeServices)
+            service.showChildren = service.isActive = false;
+        foreach (Stop stop in this.activeStops)
+            stop.showChildren = stop.isActive = false;
+        foreach (Bus bus in this.activeBuses)
+            bus.showChildren = bus.isActive = false;
+        foreach (Route route in this.activeRoutes)
+            route.isActive = false;
         this.activeServices = new System.Collections.Generic.List<Service>();
         this.activeStops = new System.Collections.Generic.List<Stop>();
         this.activeBuses = new System.Collections.Generic.List<Bus>();
@@ -255,26 +196,17 @@ public class Agency : GUIObject
         if (newActiveServices.Count <= 0)
             return;
         this.activeServices = newActiveServices;
-        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.activeServices.GetEnumerator())
+        foreach (Service service in this.activeServices)
         {
-            while (enumerator.MoveNext())
-            {
-                Service current1 = enumerator.Current;
-                Stop stop = current1.stop;
-                Direction direction = current1.direction;
-                Route route = current1.direction.route;
-                bool flag;
-                this.isSelectedMode = flag = true;
-                route.isActive = flag;
-                direction.isActive = flag;
-                stop.isActive = flag;
-                current1.isActive = flag;
-                stop.showChildren = true;
-                if (!this.activeRoutes.Contains(route))
-                    this.activeRoutes.Add(route);
-                if (!this.activeStops.Contains(stop))
-                    this.activeStops.Add(stop);
-            }
+            Stop stop = service.stop;
+            Direction direction = service.direction;
+            Route route = service.direction.route;
+            service.isActive = stop.isActive = direction.isActive = route.isActive = this.isSelectedMode = true;
+            stop.showChildren = true;
+            if (!this.activeRoutes.Contains(route))
+                this.activeRoutes.Add(route);
+            if (!this.activeStops.Contains(stop))
+                this.activeStops.Add(stop);
         }
         AgencyManager.instance.getNextbus = true;
         VectorManager.instance.queRecalcAll = true;
@@ -289,20 +221,13 @@ public class Agency : GUIObject
         if (newActiveBuses.Count <= 0)
             return;
         this.activeBuses = newActiveBuses;
-        using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.activeBuses.GetEnumerator())
+        foreach (Bus bus in this.activeBuses)
         {
-            while (enumerator.MoveNext())
-            {
-                Bus current = enumerator.Current;
-                Route route = current.route;
-                bool flag;
-                this.isSelectedMode = flag = true;
-                current.isActive = flag;
-                route.isActive = flag;
-                current.showChildren = false;
-                if (!this.activeRoutes.Contains(route))
-                    this.activeRoutes.Add(route);
-            }
+            Route route = bus.route;
+            route.isActive = bus.isActive = this.isSelectedMode = true;
+            bus.showChildren = false;
+            if (!this.activeRoutes.Contains(route))
+                this.activeRoutes.Add(route);
         }
         VectorManager.instance.queRecalcAll = true;
     }
@@ -313,14 +238,10 @@ public class Agency : GUIObject
         if (newActiveStops.Count <= 0)
             return;
         this.activeStops = newActiveStops;
-        using (System.Collections.Generic.List<Stop>.Enumerator enumerator = this.activeStops.GetEnumerator())
+        foreach (Stop stop in this.activeStops)
         {
-            while (enumerator.MoveNext())
-            {
-                Stop current = enumerator.Current;
-                current.isActive = true;
-                current.showChildren = true;
-            }
+            stop.isActive = true;
+            stop.showChildren = true;
         }
         VectorManager.instance.queRecalcAll = true;
     }
@@ -331,73 +252,51 @@ public class Agency : GUIObject
         if (newActiveRoutes.Count <= 0)
             return;
         this.activeRoutes = newActiveRoutes;
-        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.activeRoutes.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Route current = enumerator.Current;
-                bool flag;
-                this.isSelectedMode = flag = true;
-                current.isActive = flag;
-            }
-        }
+        foreach (Route route in this.activeRoutes)
+            route.isActive = this.isSelectedMode = true;
         VectorManager.instance.queRecalcAll = true;
     }
 
     public bool FilterStops(int menuInt)
     {
         this.ResetActiveAll();
-        bool flag1 = false;
-        string lower = GUIManager.instance.searchTerm;
-        using (System.Collections.Generic.List<Route>.Enumerator enumerator = this.selectedRoutes.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-                enumerator.Current.isSelected = false;
-        }
-        using (System.Collections.Generic.List<Service>.Enumerator enumerator = this.selectedServices.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-            {
-                Service current = enumerator.Current;
-                current.direction.route.isSelected = current.direction.isSelected = current.stop.isSelected = current.isSelected = false;
-            }
-        }
-        int num = 0;
+        bool anySelected = false;
+        string searchTerm = GUIManager.instance.searchTerm;
+        foreach (Route route in this.selectedRoutes)
+            route.isSelected = false;
+        foreach (Service service in this.selectedServices)
+            service.direction.route.isSelected = service.direction.isSelected = service.stop.isSelected = service.isSelected = false;
+        int count = 0;
         this.selectedRoutes = new System.Collections.Generic.List<Route>();
         this.selectedServices = new System.Collections.Generic.List<Service>();
         System.Collections.Generic.HashSet<Service> serviceHashSet = new System.Collections.Generic.HashSet<Service>();
         System.Collections.Generic.HashSet<Route> routeHashSet = new System.Collections.Generic.HashSet<Route>();
         if (menuInt == 2)
         {
-            Array.Sort<Stop>(this.stops, new Comparison<Stop>(this.CompareObDistance));
-            foreach (Stop current1 in this.stops)
+            Array.Sort(this.stops, this.CompareObDistance);
+            foreach (Stop stop in this.stops)
             {
-                if (current1.isRunning || GameManager.showClosed)
+                if (stop.isRunning || GameManager.showClosed)
                 {
-                    foreach (Service current2 in current1.services)
+                    foreach (Service service in stop.services)
                     {
-                        if (current2.isRunning || GameManager.showClosed)
+                        if (service.isRunning || GameManager.showClosed)
                         {
-                            Direction direction = current2.direction;
-                            Route route = current2.direction.route;
-                            bool flag2 = false;
-                            if (num < 6 && GPSManager.instance.locationFound)
-                                flag2 = true;
-                            if (flag2 && lower.Length > 2)
-                                flag2 = current2.name.ToLower().Contains(lower.ToLower()) || route.name.ToLower().Contains(lower.ToLower()) ? true : false;
-                            if (flag2)
+                            Direction direction = service.direction;
+                            Route route = service.direction.route;
+                            bool showService = false;
+                            if (count < 6 && GPSManager.instance.locationFound)
+                                showService = true;
+                            if (showService && searchTerm.Length > 2)
+                                showService = service.name.ToLower().Contains(searchTerm.ToLower()) || route.name.ToLower().Contains(searchTerm.ToLower());
+                            if (showService)
                             {
-                                bool flag3;
-                                flag1 = flag3 = true;
-                                route.isSelected = flag3;
-                                direction.isSelected = flag3;
-                                current1.isSelected = flag3;
-                                current2.isSelected = flag3;
+                                service.isSelected = stop.isSelected = direction.isSelected = route.isSelected = anySelected = true;
                                 if (!routeHashSet.Contains(route))
                                     routeHashSet.Add(route);
-                                ++num;
-                                if (!serviceHashSet.Contains(current2))
-                                    serviceHashSet.Add(current2);
+                                ++count;
+                                if (!serviceHashSet.Contains(service))
+                                    serviceHashSet.Add(service);
                             }
                         }
                     }
@@ -406,42 +305,37 @@ public class Agency : GUIObject
         }
         else
         {
-            foreach (Route current1 in this.routes)
+            foreach (Route route in this.routes)
             {
-                if (current1.isRunning || GameManager.showClosed)
+                if (route.isRunning || GameManager.showClosed)
                 {
-                    foreach (Direction current2 in current1.directions)
+                    foreach (Direction direction in route.directions)
                     {
-                        foreach (Service current3 in current2.services)
+                        foreach (Service service in direction.services)
                         {
-                            if (current3.isRunning || GameManager.showClosed)
+                            if (service.isRunning || GameManager.showClosed)
                             {
-                                Stop stop = current3.stop;
-                                bool flag2 = false;
+                                Stop stop = service.stop;
+                                bool showService = false;
                                 if (menuInt == 0)
-                                    flag2 = true;
+                                    showService = true;
                                 else if (menuInt == 1)
                                 {
-                                    if (current3.isFavorite)
-                                        flag2 = true;
+                                    if (service.isFavorite)
+                                        showService = true;
                                 }
-                                else if (menuInt == 2 && num < 6 && GPSManager.instance.locationFound)
-                                    flag2 = true;
-                                if (flag2 && lower.Length > 2)
-                                    flag2 = current3.name.ToLower().Contains(lower.ToLower()) || current1.name.ToLower().Contains(lower.ToLower()) ? true : false;
-                                if (flag2)
+                                else if (menuInt == 2 && count < 6 && GPSManager.instance.locationFound)
+                                    showService = true;
+                                if (showService && searchTerm.Length > 2)
+                                    showService = service.name.ToLower().Contains(searchTerm.ToLower()) || route.name.ToLower().Contains(searchTerm.ToLower());
+                                if (showService)
                                 {
-                                    bool flag3;
-                                    flag1 = flag3 = true;
-                                    current1.isSelected = flag3;
-                                    current2.isSelected = flag3;
-                                    stop.isSelected = flag3;
-                                    current3.isSelected = flag3;
-                                    if (!routeHashSet.Contains(current1))
-                                        routeHashSet.Add(current1);
-                                    ++num;
-                                    if (!serviceHashSet.Contains(current3))
-                                        serviceHashSet.Add(current3);
+                                    service.isSelected = stop.isSelected = direction.isSelected = route.isSelected = anySelected = true;
+                                    if (!routeHashSet.Contains(route))
+                                        routeHashSet.Add(route);
+                                    ++count;
+                                    if (!serviceHashSet.Contains(service))
+                                        serviceHashSet.Add(service);
                                 }
                             }
                         }
@@ -456,7 +350,7 @@ public class Agency : GUIObject
             this.selectedServices = serviceHashSet.ToList();
             this.selectedServices = this.selectedServices.OrderBy(s => s.stopId).ToList();
         }
-        return flag1;
+        return anySelected;
     }
 
     public void LoadAgency(bool useAssetBundle)
@@ -577,27 +471,19 @@ public class Agency : GUIObject
             route.agency = this;
             if (!this.routeDictionary.ContainsKey(route.routeTag))
                 this.routeDictionary.Add(route.routeTag, route);
-            using (System.Collections.Generic.IEnumerator<Direction> enumerator1 = ((System.Collections.Generic.IEnumerable<Direction>) route.directions).GetEnumerator())
+            foreach (Direction direction in route.directions)
             {
-                while (enumerator1.MoveNext())
+                direction.route = route;
+                foreach (Service service in direction.services)
                 {
-                    Direction current1 = enumerator1.Current;
-                    current1.route = route;
-                    using (System.Collections.Generic.IEnumerator<Service> enumerator2 = ((System.Collections.Generic.IEnumerable<Service>) current1.services).GetEnumerator())
+                    service.direction = direction;
+                    service.LoadPrefs();
+                    if (this.stopDictionary.ContainsKey(service.stopId))
                     {
-                        while (enumerator2.MoveNext())
-                        {
-                            Service current2 = enumerator2.Current;
-                            current2.direction = current1;
-                            current2.LoadPrefs();
-                            if (this.stopDictionary.ContainsKey(current2.stopId))
-                            {
-                                Stop stop = this.stopDictionary[current2.stopId];
-                                current2.stop = stop;
-                                if (!stop.services.Contains(current2))
-                                    stop.AddService(current2);
-                            }
-                        }
+                        Stop stop = this.stopDictionary[service.stopId];
+                        service.stop = stop;
+                        if (!stop.services.Contains(service))
+                            stop.AddService(service);
                     }
                 }
             }
@@ -637,11 +523,8 @@ public class Agency : GUIObject
 
     public void GetBuses()
     {
-        using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
-        {
-            while (enumerator.MoveNext())
-                enumerator.Current.Value.stillExists = false;
-        }
+        foreach (Bus bus in this.busDictionary.Values)
+            bus.stillExists = false;
         string str1 = this.agencyTag == "umd-cpark" || this.agencyTag == "umd-balto" ? this.agencyTag.Substring(0, 3) : this.agencyTag;
         switch (this.type)
         {
@@ -736,36 +619,22 @@ public class Agency : GUIObject
                     }
                     ++num;
                 }
-                System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
-                using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
+                System.Collections.Generic.List<string> goneBusIds = new System.Collections.Generic.List<string>();
+                foreach (System.Collections.Generic.KeyValuePair<string, Bus> entry in this.busDictionary)
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        System.Collections.Generic.KeyValuePair<string, Bus> current = enumerator.Current;
-                        if (!current.Value.stillExists)
-                            stringList.Add(current.Key);
-                    }
+                    if (!entry.Value.stillExists)
+                        goneBusIds.Add(entry.Key);
                 }
-                using (System.Collections.Generic.List<string>.Enumerator enumerator = stringList.GetEnumerator())
+                foreach (string busId in goneBusIds)
+                    this.busDictionary.Remove(busId);
+                System.Collections.Generic.List<Bus> goneBuses = new System.Collections.Generic.List<Bus>();
+                foreach (Bus bus in this.buses)
                 {
-                    while (enumerator.MoveNext())
-                        this.busDictionary.Remove(enumerator.Current);
+                    if (!bus.stillExists)
+                        goneBuses.Add(bus);
                 }
-                System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
-                using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.buses.GetEnumerator())
-                {
-                    while (enumerator.MoveNext())
-                    {
-                        Bus current = enumerator.Current;
-                        if (!current.stillExists)
-                            busList.Add(current);
-                    }
-                }
-                using (System.Collections.Generic.List<Bus>.Enumerator enumerator = busList.GetEnumerator())
-                {
-                    while (enumerator.MoveNext())
-                        this.buses.Remove(enumerator.Current);
-                }
+                foreach (Bus bus in goneBuses)
+                    this.buses.Remove(bus);
             }
             else
             {
@@ -851,36 +720,22 @@ public class Agency : GUIObject
                 }
                 ++num;
             }
-            System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
-            using (System.Collections.Generic.Dictionary<string, Bus>.Enumerator enumerator = this.busDictionary.GetEnumerator())
+            System.Collections.Generic.List<string> goneBusIds = new System.Collections.Generic.List<string>();
+            foreach (System.Collections.Generic.KeyValuePair<string, Bus> entry in this.busDictionary)
             {
-                while (enumerator.MoveNext())
-                {
-                    System.Collections.Generic.KeyValuePair<string, Bus> current = enumerator.Current;
-                    if (!current.Value.stillExists)
-                        stringList.Add(current.Key);
-                }
+                if (!entry.Value.stillExists)
+                    goneBusIds.Add(entry.Key);
             }
-            using (System.Collections.Generic.List<string>.Enumerator enumerator = stringList.GetEnumerator())
+            foreach (string busId in goneBusIds)
+                this.busDictionary.Remove(busId);
+            System.Collections.Generic.List<Bus> goneBuses = new System.Collections.Generic.List<Bus>();
+            foreach (Bus bus in this.buses)
             {
-                while (enumerator.MoveNext())
-                    this.busDictionary.Remove(enumerator.Current);
+                if (!bus.stillExists)
+                    goneBuses.Add(bus);
             }
-            System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
-            using (System.Collections.Generic.List<Bus>.Enumerator enumerator = this.buses.GetEnumerator())
-            {
-                while (enumerator.MoveNext())
-                {
-                    Bus current = enumerator.Current;
-                    if (!current.stillExists)
-                        busList.Add(current);
-                }
-            }
-            using (System.Collections.Generic.List<Bus>.Enumerator enumerator = busList.GetEnumerator())
-            {
-                while (enumerator.MoveNext())
-                    this.buses.Remove(enumerator.Current);
-            }
+            foreach (Bus bus in goneBuses)
+                this.buses.Remove(bus);
         }
         else
         {
@@ -1049,14 +904,14 @@ public class Agency : GUIObject
     public void ResetUcsBounds()
     {
         Bounds bounds = new Bounds();
-        foreach (Route current in this.routes)
+        foreach (Route route in this.routes)
         {
-            if (current.isRunning || GameManager.showClosed)
+            if (route.isRunning || GameManager.showClosed)
             {
                 if (bounds.size == Vector3.zero)
-                    bounds = new Bounds(current.ucsCenter, Vector3.zero);
-                bounds.Encapsulate(current.ucsMin);
-                bounds.Encapsulate(current.ucsMax);
+                    bounds = new Bounds(route.ucsCenter, Vector3.zero);
+                bounds.Encapsulate(route.ucsMin);
+                bounds.Encapsulate(route.ucsMax);
             }
         }
         if (bounds.size != Vector3.zero)
