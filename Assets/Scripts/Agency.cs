@@ -433,11 +433,11 @@ public class Agency : GUIObject
         this.ucsMin = GPSConverter.ConvertGPStoUCS(this.gpsMin, gpsCenter);
         this.ucsMax = GPSConverter.ConvertGPStoUCS(this.gpsMax, gpsCenter);
         this.ucsBounds = new Bounds(this.ucsCenter, this.ucsMax - this.ucsMin);
-        Vector2 vector2 = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
-        Vector2 zero = vector2 != this.ucsOffset ? vector2 - this.ucsOffset : Vector2.zero;
-        this.ucsOffset = vector2;
+        Vector2 newOffset = GPSConverter.ConvertGPStoUCS(this.gpsCenter, gpsCenter);
+        Vector2 shift = newOffset != this.ucsOffset ? newOffset - this.ucsOffset : Vector2.zero;
+        this.ucsOffset = newOffset;
         foreach (Stop stop in this.stops)
-            stop.position = stop.position + zero;
+            stop.position = stop.position + shift;
         foreach (Route route in this.routes)
         {
             route.routeLines.position = this.ucsOffset;
@@ -447,7 +447,7 @@ public class Agency : GUIObject
             route.ucsBounds = new Bounds(route.ucsCenter, route.ucsMax - route.ucsMin);
         }
         foreach (Bus bus in this.buses)
-            bus.position = bus.position + zero;
+            bus.position = bus.position + shift;
     }
 
     public void InitializeAgency()
@@ -546,66 +546,65 @@ public class Agency : GUIObject
             this.retryGetBuses = true;
             if (text.Length <= 1)
                 return;
-            System.Collections.IDictionary dictionary1 = (System.Collections.IDictionary) MiniJSON.Json.Deserialize(text);
-            if (dictionary1 == null)
+            System.Collections.IDictionary json = (System.Collections.IDictionary) MiniJSON.Json.Deserialize(text);
+            if (json == null)
                 return;
-            DateTime d = DateTime.Now;
-            if (dictionary1["generated_on"] != null)
-                d = DateTime.Parse(dictionary1["generated_on"].ToString());
-            if (dictionary1["data"] == null)
+            DateTime generatedOn = DateTime.Now;
+            if (json["generated_on"] != null)
+                generatedOn = DateTime.Parse(json["generated_on"].ToString());
+            if (json["data"] == null)
                 return;
-            System.Collections.IDictionary dictionary2 = (System.Collections.IDictionary) dictionary1["data"];
-            int num = 0;
-            System.Collections.IList list = (System.Collections.IList) dictionary2[this.agencyTag];
-            if (list != null)
+            System.Collections.IDictionary data = (System.Collections.IDictionary) json["data"];
+            System.Collections.IList vehicles = (System.Collections.IList) data[this.agencyTag];
+            if (vehicles != null)
             {
                 this.hasBuses = true;
                 foreach (Route route in this.routes)
                     route.hasBuses = false;
-                foreach (System.Collections.IDictionary dictionary3 in list)
+                foreach (System.Collections.IDictionary vehicle in vehicles)
                 {
                     Bus bus1 = new Bus();
-                    string index1 = string.Empty;
+                    string vehicleId = string.Empty;
                     Vector2 position = Vector2.zero;
-                    int num1 = 0;
-                    if (dictionary3["heading"] != null)
-                        num1 = int.Parse(dictionary3["heading"].ToString());
-                    if (dictionary3["vehicle_id"] != null)
-                        index1 = dictionary3["vehicle_id"].ToString();
-                    if (dictionary3["location"] != null)
+                    int heading = 0;
+                    if (vehicle["heading"] != null)
+                        heading = int.Parse(vehicle["heading"].ToString());
+                    if (vehicle["vehicle_id"] != null)
+                        vehicleId = vehicle["vehicle_id"].ToString();
+                    if (vehicle["location"] != null)
                     {
-                        System.Collections.IDictionary dictionary4 = (System.Collections.IDictionary) dictionary3["location"];
-                        GPSCoordinates coordinates = new GPSCoordinates(double.Parse(dictionary4["lat"].ToString()), double.Parse(dictionary4["lng"].ToString()));
+                        System.Collections.IDictionary location = (System.Collections.IDictionary) vehicle["location"];
+                        GPSCoordinates coordinates = new GPSCoordinates(double.Parse(location["lat"].ToString()), double.Parse(location["lng"].ToString()));
                         position = GPSConverter.ConvertGPStoUCS(coordinates, GPSManager.instance.gpsCenter);
                     }
-                    if (this.busDictionary.ContainsKey(index1))
+                    if (this.busDictionary.ContainsKey(vehicleId))
                     {
-                        bus1 = this.busDictionary[index1];
+                        bus1 = this.busDictionary[vehicleId];
                         bus1.stillExists = true;
                         bus1.objectNumber = -1;
                         if (position != bus1.position)
-                            VectorManager.instance.PositionBus(bus1, position, num1, 1f);
+                            VectorManager.instance.PositionBus(bus1, position, heading, 1f);
                     }
                     else
                     {
-                        bus1.busId = index1;
+                        bus1.busId = vehicleId;
                         bus1.objectNumber = -1;
                         bus1.position = position;
-                        bus1.heading = num1;
-                        this.busDictionary.Add(index1, bus1);
+                        bus1.heading = heading;
+                        this.busDictionary.Add(vehicleId, bus1);
                         bus1.stillExists = true;
                     }
-                    if (dictionary3["call_name"] != null)
-                        bus1.name = dictionary3["call_name"].ToString();
-                    if (dictionary3["tracking_status"] != null)
-                        bus1.predictable = dictionary3["tracking_status"].ToString() == "up";
-                    if (dictionary3["last_updated_on"] != null)
-                        bus1.secsSinceReport = (int) (d - DateTime.Parse(dictionary3["last_updated_on"].ToString())).TotalSeconds;
+                    if (vehicle["call_name"] != null)
+                        bus1.name = vehicle["call_name"].ToString();
+                    if (vehicle["tracking_status"] != null)
+                        bus1.predictable = vehicle["tracking_status"].ToString() == "up";
+                    if (vehicle["last_updated_on"] != null)
+                        bus1.secsSinceReport = (int) (generatedOn - DateTime.Parse(vehicle["last_updated_on"].ToString())).TotalSeconds;
                     bus1.timeOfReport = UnityEngine.Time.time;
-                    if (dictionary3["speed"] != null)
-                        bus1.speed = 0.2777778f * float.Parse(dictionary3["speed"].ToString());
-                    if (dictionary3["route_id"] != null)
-                        bus1.routeTag = dictionary3["route_id"].ToString();
+                    if (vehicle["speed"] != null)
+                        bus1.speed = 0.2777778f * float.Parse(vehicle["speed"].ToString());
+                    if (vehicle["route_id"] != null)
+                        bus1.routeTag = vehicle["route_id"].ToString();
                     if (this.routeDictionary.ContainsKey(bus1.routeTag))
                     {
                         bus1.route = this.routeDictionary[bus1.routeTag];
@@ -617,23 +616,22 @@ public class Agency : GUIObject
                                 this.buses.Add(bus1);
                         }
                     }
-                    ++num;
                 }
-                System.Collections.Generic.List<string> goneBusIds = new System.Collections.Generic.List<string>();
+                System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
                 foreach (System.Collections.Generic.KeyValuePair<string, Bus> entry in this.busDictionary)
                 {
                     if (!entry.Value.stillExists)
-                        goneBusIds.Add(entry.Key);
+                        stringList.Add(entry.Key);
                 }
-                foreach (string busId in goneBusIds)
+                foreach (string busId in stringList)
                     this.busDictionary.Remove(busId);
-                System.Collections.Generic.List<Bus> goneBuses = new System.Collections.Generic.List<Bus>();
+                System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
                 foreach (Bus bus in this.buses)
                 {
                     if (!bus.stillExists)
-                        goneBuses.Add(bus);
+                        busList.Add(bus);
                 }
-                foreach (Bus bus in goneBuses)
+                foreach (Bus bus in busList)
                     this.buses.Remove(bus);
             }
             else
@@ -658,7 +656,6 @@ public class Agency : GUIObject
             return;
         XMLParser xmlParser = new XMLParser();
         XMLNodeList nodeList = xmlParser.Parse(text).GetNodeList("body>0>vehicle");
-        int num = 0;
         if (nodeList != null)
         {
             this.hasBuses = true;
@@ -668,35 +665,35 @@ public class Agency : GUIObject
             {
                 XMLNode xmlNode = (XMLNode) nodeList[index];
                 Bus bus1 = new Bus();
-                string namedAttribute1 = VALVAVO.GetNamedAttribute(xmlNode, "id");
-                double double1 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"), System.Globalization.CultureInfo.InvariantCulture);
-                double double2 = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lon"), System.Globalization.CultureInfo.InvariantCulture);
-                Vector2 position = GPSConverter.ConvertGPStoUCS(new GPSCoordinates(double1, double2), GPSManager.instance.gpsCenter);
-                int num1 = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "heading"));
-                if (this.busDictionary.ContainsKey(namedAttribute1))
+                string vehicleId = VALVAVO.GetNamedAttribute(xmlNode, "id");
+                double lat = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lat"), System.Globalization.CultureInfo.InvariantCulture);
+                double lon = double.Parse(VALVAVO.GetNamedAttribute(xmlNode, "lon"), System.Globalization.CultureInfo.InvariantCulture);
+                Vector2 position = GPSConverter.ConvertGPStoUCS(new GPSCoordinates(lat, lon), GPSManager.instance.gpsCenter);
+                int heading = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "heading"));
+                if (this.busDictionary.ContainsKey(vehicleId))
                 {
-                    bus1 = this.busDictionary[namedAttribute1];
+                    bus1 = this.busDictionary[vehicleId];
                     bus1.stillExists = true;
                     bus1.objectNumber = -1;
                     if (position != bus1.position)
-                        VectorManager.instance.PositionBus(bus1, position, num1, 1f);
+                        VectorManager.instance.PositionBus(bus1, position, heading, 1f);
                 }
                 else
                 {
-                    bus1.busId = namedAttribute1;
-                    bus1.name = namedAttribute1;
+                    bus1.busId = vehicleId;
+                    bus1.name = vehicleId;
                     bus1.objectNumber = -1;
                     bus1.position = position;
-                    bus1.heading = num1;
-                    this.busDictionary.Add(namedAttribute1, bus1);
+                    bus1.heading = heading;
+                    this.busDictionary.Add(vehicleId, bus1);
                     bus1.stillExists = true;
                 }
                 bus1.predictable = VALVAVO.GetNamedAttribute(xmlNode, "predictable") == "true";
                 bus1.secsSinceReport = int.Parse(VALVAVO.GetNamedAttribute(xmlNode, "secsSinceReport"));
                 bus1.timeOfReport = UnityEngine.Time.time;
-                string namedAttribute2 = VALVAVO.GetNamedAttribute(xmlNode, "speedKmHr");
-                if (!string.IsNullOrEmpty(namedAttribute2))
-                    bus1.speed = 0.2777778f * float.Parse(namedAttribute2, System.Globalization.CultureInfo.InvariantCulture);
+                string speedKmHr = VALVAVO.GetNamedAttribute(xmlNode, "speedKmHr");
+                if (!string.IsNullOrEmpty(speedKmHr))
+                    bus1.speed = 0.2777778f * float.Parse(speedKmHr, System.Globalization.CultureInfo.InvariantCulture);
                 bus1.dirTag = VALVAVO.GetNamedAttribute(xmlNode, "dirTag");
                 bus1.routeTag = VALVAVO.GetNamedAttribute(xmlNode, "routeTag");
                 if (this.routeDictionary.ContainsKey(bus1.routeTag))
@@ -718,23 +715,22 @@ public class Agency : GUIObject
                         }
                     }
                 }
-                ++num;
             }
-            System.Collections.Generic.List<string> goneBusIds = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> stringList = new System.Collections.Generic.List<string>();
             foreach (System.Collections.Generic.KeyValuePair<string, Bus> entry in this.busDictionary)
             {
                 if (!entry.Value.stillExists)
-                    goneBusIds.Add(entry.Key);
+                    stringList.Add(entry.Key);
             }
-            foreach (string busId in goneBusIds)
+            foreach (string busId in stringList)
                 this.busDictionary.Remove(busId);
-            System.Collections.Generic.List<Bus> goneBuses = new System.Collections.Generic.List<Bus>();
+            System.Collections.Generic.List<Bus> busList = new System.Collections.Generic.List<Bus>();
             foreach (Bus bus in this.buses)
             {
                 if (!bus.stillExists)
-                    goneBuses.Add(bus);
+                    busList.Add(bus);
             }
-            foreach (Bus bus in goneBuses)
+            foreach (Bus bus in busList)
                 this.buses.Remove(bus);
         }
         else
@@ -814,9 +810,9 @@ public class Agency : GUIObject
                 tweet.created_at = dictionary["created_at"].ToString().Replace(" +0000 2013", string.Empty);
                 tweet.id_str = (string) dictionary["id_str"];
                 tweet.text = (string) dictionary["text"];
-                string str = this.Linkify(tweet.text);
-                if (str != string.Empty)
-                    tweet.link = str;
+                string link = this.Linkify(tweet.text);
+                if (link != string.Empty)
+                    tweet.link = link;
                 tweet.source = (string) dictionary["source"];
                 tweet.truncated = (bool) dictionary["truncated"];
                 tweet.favorited = (bool) dictionary["favorited"];
