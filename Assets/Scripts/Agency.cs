@@ -273,7 +273,7 @@ public class Agency : GUIObject
         System.Collections.Generic.HashSet<Route> routeHashSet = new System.Collections.Generic.HashSet<Route>();
         if (menuInt == 2)
         {
-            Array.Sort(this.stops, this.CompareObDistance);
+            Array.Sort(this.stops, this.CompareDistanceToLocation);
             foreach (Stop stop in this.stops)
             {
                 if (stop.isRunning || GameManager.showClosed)
@@ -941,7 +941,7 @@ public class Agency : GUIObject
         return num1.CompareTo(num2);
     }
 
-    private int CompareObDistance(Stop a, Stop b)
+    private int CompareDistanceToLocation(Stop a, Stop b)
     {
         float num1 = (a.position - GPSManager.instance.ucsLocation).sqrMagnitude;
         float num2 = (b.position - GPSManager.instance.ucsLocation).sqrMagnitude;

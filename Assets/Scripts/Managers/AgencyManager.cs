@@ -316,7 +316,7 @@ public class AgencyManager : MonoBehaviour
 		}
 		
 		if(menuInt == 2 && GPSManager.instance.locationFound) {
-			Array.Sort(agencies, CompareObDistance);
+			Array.Sort(agencies, CompareDistanceToLocation);
 		}
 		
 		foreach(Agency agency in agencies) {
@@ -360,15 +360,15 @@ public class AgencyManager : MonoBehaviour
 
 	public void FilterStops(int menuInt, bool resetView)
 	{
-		bool busesAreThere = false;
+		bool anySelected = false;
 		foreach(Agency agency in activeAgencies) {
-			busesAreThere |= agency.FilterStops(menuInt);
+			anySelected |= agency.FilterStops(menuInt);
 		}
 		ResetSelectedBounds();
-		if(resetView && busesAreThere) {
+		if(resetView && anySelected) {
 			CameraController.instance.SetViewToBounds(selectedBounds, menuInt == 0);
 		}
-		if(!busesAreThere && GUIManager.instance.menuInt == 1) {
+		if(!anySelected && GUIManager.instance.menuInt == 1) {
 			GUIManager.instance.ShowMessage("You have not set any Favorites yet.", 3.0f);
 			GUIManager.instance.menuInt = 0;
 			FilterStops(GUIManager.instance.menuInt,resetView);
@@ -948,7 +948,7 @@ public class AgencyManager : MonoBehaviour
 	}
 	
 	
-	private int CompareObDistance(Stop a, Stop b) 
+	private int CompareDistanceToLocation(Stop a, Stop b) 
 	{
 		float aDist = (a.position - GPSManager.instance.ucsLocation).sqrMagnitude;
 		float bDist = (b.position - GPSManager.instance.ucsLocation).sqrMagnitude;
@@ -980,7 +980,7 @@ public class AgencyManager : MonoBehaviour
 	}
 	
 	
-	private int CompareObDistance(Agency a, Agency b) 
+	private int CompareDistanceToLocation(Agency a, Agency b) 
 	{
 		Vector2 ucsA = GPSConverter.ConvertGPStoUCS(a.gpsCenter, GPSManager.instance.gpsCenter);
 		Vector2 ucsB = GPSConverter.ConvertGPStoUCS(b.gpsCenter, GPSManager.instance.gpsCenter);

@@ -77,7 +77,7 @@ public class VectorManager : MonoBehaviour
 	Color[] activeColors = new Color[1];
 	Vector2 offset = Vector2.zero;
 	float radiusSize;
-	float bouceTime = 0.5f;
+	float bounceTime = 0.5f;
 	Vector2[] gpsPoint = new Vector2[1];
 	float colorTimeDelta;
 	int currColorIdx;
@@ -311,7 +311,7 @@ public class VectorManager : MonoBehaviour
 			Color c = (activeColors.Length > 1) ? Color.Lerp(activeColors[currColorIdx], activeColors[nextColorIdx], colorTimeDelta) : activeColors[currColorIdx];
 			activeVP.color = c;
 			
-			float bounce = Mathf.PingPong(Time.time, bouceTime)/bouceTime;
+			float bounce = Mathf.PingPong(Time.time, bounceTime)/bounceTime;
 			float bounceScale = Mathf.Lerp(1f, 2f, bounce);
 			activeVP.width = selectedSize * 2 * bounceScale;
 		}
@@ -432,7 +432,7 @@ public class VectorManager : MonoBehaviour
 			
 			if (GPSManager.instance.findingLocation && GPSManager.instance.accuracy > 200)
 			{
-				float bounce = Mathf.PingPong(Time.time, 0.5f)/0.5f;
+				float bounce = Mathf.PingPong(Time.time, bounceTime)/bounceTime;
 				float bounceScale = Mathf.Lerp(1f, 1.2f, bounce);
 				float r = radiusSize * bounceScale;
 				radiusGO.transform.localScale = new Vector3(r, r, 1);
