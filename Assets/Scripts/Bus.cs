@@ -14,7 +14,7 @@ public class Bus : GUIObject
 	public float timeOfReport;			// at what time (relatively) was this report was made
 	public bool predictable;            // can arrivals of this bus be predicted?
 	public int heading;					// current heading of this bus (degrees)
-    public float speed;					// current speed (MPH)
+    public float speed;					// current speed (metres per second)
   
     public Route route;                    // route this bus is serving
     public Direction direction;            // direction this bus is traveling in
