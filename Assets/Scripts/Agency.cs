@@ -347,8 +347,7 @@ public class Agency : GUIObject
             this.selectedRoutes = routeHashSet.ToList();
         if (serviceHashSet.Count > 0)
         {
-            this.selectedServices = serviceHashSet.ToList();
-            this.selectedServices = this.selectedServices.OrderBy(s => s.stopId).ToList();
+            this.selectedServices = serviceHashSet.OrderBy(s => s.stopId).ToList();
         }
         return anySelected;
     }
@@ -408,7 +407,6 @@ public class Agency : GUIObject
         this.routes = config.routes;
         this.stops = config.stops;
         this.InitializeAgency();
-        config = null;
     }
 
     private void LoadAgencyFailure(string error)
