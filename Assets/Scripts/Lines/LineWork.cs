@@ -243,6 +243,7 @@ public class LineWork
 		
 		s_material                  = renderer.material;			
 		
+        this.name                   = name;
         this.color                  = color;
 		this.width                  = width;
 		this.breakAngle             = breakAngle;				
@@ -1059,6 +1060,7 @@ public class LineWork
 	{
 		if(s_gameObject.GetComponent<MeshFilter>())
 		    GameObject.DestroyImmediate(s_gameObject.GetComponent<MeshFilter>().sharedMesh, true);		
+		GameObject.DestroyImmediate(s_material, true);
 		GameObject.DestroyImmediate(s_gameObject);
 		s_active        = false;
 		s_gameObject    = null;
