@@ -222,7 +222,7 @@ public class AdMan : MonoBehaviour
 				+ "&udid=" 
 				+ SystemInfo.deviceUniqueIdentifier
 				+ "&device=" 
-				+ SystemInfo.deviceModel;
+				+ WWW.EscapeURL(SystemInfo.deviceModel);
 		
 		Debug.Log("Contacting BELTAZO for AdNetworks at: " + url);
 		WebManager.instance.DownloadText(url, GetNetworksFromBELTAZOSuccess, GetNetworksFromBELTAZOFailure, null);

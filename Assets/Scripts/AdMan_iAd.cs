@@ -15,12 +15,12 @@ public class AdMan_iAd : AdMan_AdNetwork
 	{
 	}
 
-	void OnEnable()
+	void Awake()
 	{
 		AdMan.onPauseAds += onPauseAds;
 	}
 
-	void OnDisable()
+	void OnDestroy()
 	{
 		AdMan.onPauseAds -= onPauseAds;
 	}
@@ -63,8 +63,8 @@ public class AdMan_iAd : AdMan_AdNetwork
 	void interstitialAdLoaded()
 	{
 		Debug.Log("[iAd] interstitialAdLoaded");
-		if (_interstitialFailure != null){
-			_interstitialFailure();
+		if (_interstitialSuccess != null){
+			_interstitialSuccess(this);
 		}
 	}
 	

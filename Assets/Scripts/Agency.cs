@@ -805,7 +805,7 @@ public class Agency : GUIObject
             {
                 System.Collections.IDictionary dictionary = list[index] as System.Collections.IDictionary;
                 Tweet tweet = new Tweet();
-                tweet.created_at = dictionary["created_at"].ToString().Replace(" +0000 2013", string.Empty);
+                tweet.created_at = System.Text.RegularExpressions.Regex.Replace(dictionary["created_at"].ToString(), " \\+0000 \\d{4}", string.Empty);
                 tweet.id_str = (string) dictionary["id_str"];
                 tweet.text = (string) dictionary["text"];
                 string link = this.Linkify(tweet.text);

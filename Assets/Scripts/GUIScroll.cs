@@ -26,7 +26,7 @@ public class GUIScroll : GUIObject {
 			}
 
 			//if touch ends
-			if (touch.phase == TouchPhase.Ended) {
+			if (startTouch && (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)) {
 				startTouch = false;
 				timeTouchPhaseEnded = Time.time;
 			}

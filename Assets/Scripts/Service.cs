@@ -193,6 +193,7 @@ public class Service : GUIObject
         {
             // if there is an error parsing show the full text so we can see what is wrong.
             Debug.Log("Failed to parse JSON from GetArrival Predictions. Error: " + e.Message + "\nText:\n:" + text);
+            nextBusMssg = "Predictions Unavilable.";
         }
        
     }

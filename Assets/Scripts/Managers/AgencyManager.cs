@@ -850,7 +850,7 @@ public class AgencyManager : MonoBehaviour
 			lastServerDate = "2012-01-01 12:00:00";			
 		}
 
-		string url = "http://valvavo.com/busit_api/"+GameManager.instance.version+"/set_startup.php?"+"isAndroid="+(GameManager.instance.IsAndroid ? 1 : 0)+"&udid="+SystemInfo.deviceUniqueIdentifier+"&device="+SystemInfo.deviceModel+"&version="+GameManager.instance.version+"&adFree="+(GameManager.adFree ? 1 : 0)+"&isStandAlone="+(GameManager.instance.isStandAlone ? 1 : 0)+"&time="+WWW.EscapeURL(lastServerDate);
+		string url = "http://valvavo.com/busit_api/"+GameManager.instance.version+"/set_startup.php?"+"isAndroid="+(GameManager.instance.IsAndroid ? 1 : 0)+"&udid="+SystemInfo.deviceUniqueIdentifier+"&device="+WWW.EscapeURL(SystemInfo.deviceModel)+"&version="+GameManager.instance.version+"&adFree="+(GameManager.adFree ? 1 : 0)+"&isStandAlone="+(GameManager.instance.isStandAlone ? 1 : 0)+"&time="+WWW.EscapeURL(lastServerDate);
 
 		Debug.Log("Contacting BELTAZO at: "+url);
 		

@@ -110,6 +110,7 @@ public class GPSManager : MonoBehaviour
 				if (onFailed != null) { onFailed(true, false); }
 			}	
 		}		
+		else { yield break; }
 		findingLocation = false;
 		StopUpdatingLocation();
 		Debug.Log("finished sucessfully updating Location");

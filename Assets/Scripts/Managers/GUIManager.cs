@@ -707,7 +707,7 @@ public class GUIManager : MonoBehaviour {
 								string to = string.Empty;
 								
 								if(!string.IsNullOrEmpty(service.direction.name))
-									to = service.direction.name.ToLower().StartsWith("towards") || service.direction.name.ToLower().StartsWith("to")  || service.direction.name.ToLower().StartsWith("clockwise") || service.direction.name.ToLower().StartsWith("counter") ? string.Empty : "towards ";
+									to = service.direction.name.ToLower().StartsWith("towards") || service.direction.name.ToLower().StartsWith("to ")  || service.direction.name.ToLower().StartsWith("clockwise") || service.direction.name.ToLower().StartsWith("counter") ? string.Empty : "towards ";
 								
 								if(DrawService(service, stop, service.direction.route.ShortName + " " + to + service.direction.name)) {
 									
@@ -1787,6 +1787,7 @@ public class GUIManager : MonoBehaviour {
 		skin.verticalScrollbarThumb = new GUIStyle(orig.verticalScrollbarThumb);
 		skin.verticalScrollbarUpButton = new GUIStyle(orig.verticalScrollbarUpButton);
 		skin.verticalScrollbarDownButton = new GUIStyle(orig.verticalScrollbarDownButton);
+		skin.scrollView = new GUIStyle(orig.scrollView);
 		skin.customStyles = new GUIStyle[orig.customStyles.Length];
 		for(int i = 0; i < orig.customStyles.Length; i++) {
 			skin.customStyles[i] = new GUIStyle(orig.customStyles[i]);

@@ -195,6 +195,8 @@ public class GameManager : MonoBehaviour {
 		} else if(onlineNow && !isOnline){
 			if(PlayerPrefs.HasKey("showClosed")){
 				showClosed = PlayerPrefs.GetInt("showClosed") == 1;
+			} else {
+				showClosed = false;
 			}
 			VectorManager.instance.queRecalcAll = true;
 		}

@@ -79,6 +79,7 @@ public class VectorManager : MonoBehaviour
 	float radiusSize;
 	float bounceTime = 0.5f;
 	Vector2[] gpsPoint = new Vector2[1];
+	Coroutine gpsTween;
 	float colorTimeDelta;
 	int currColorIdx;
 	int nextColorIdx;
@@ -248,7 +249,8 @@ public class VectorManager : MonoBehaviour
 			}
 			else
 			{			
-				StartCoroutine(TweenGpsPosition(gpsPoint[0], location, 2));
+				if (gpsTween != null) StopCoroutine(gpsTween);
+				gpsTween = StartCoroutine(TweenGpsPosition(gpsPoint[0], location, 2));
 			}
 			if (accuracy > 100)
 			{
@@ -756,6 +758,9 @@ public class VectorManager : MonoBehaviour
 			yield return null;
 		}
 		bus.position = to;
+		bus.heading = rotation;
+		queRecalcBuses = true;
+		queRecalcActive = true;
 	}
 	#region GPS TWEENING
 	public void  TweenGpsAlpha(Agency agency, Material target, float from, float to, float duration)
